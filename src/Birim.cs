@@ -28,10 +28,10 @@ public abstract class Birim : MonoBehaviour
     /// </summary>
     public float Yon { get { return takim == 0 ? 1f : -1f; } }
     /// <summary>
-    /// This relies on Tur's declaration order: TANK and every value declared after it count as
+    /// This relies on Tur's declaration order: Zirhli and every value declared after it count as
     /// vehicles.
     /// </summary>
-    public bool Arac { get { return tur >= Tur.TANK; } }
+    public bool Arac { get { return tur >= Tur.Zirhli; } }
     public virtual Vector3 Govde { get { return transform.position + Vector3.up * 1.1f; } }
     public virtual bool Siperde { get { return false; } }
     public virtual float Agirlik { get { return 1f; } }

@@ -158,7 +158,7 @@ public class Savas : MonoBehaviour
                 hz -= s * Random.Range(0f, 1.6f);
                 g = Dunya.Yol(hz) + yanal * (Genislik(hz) - 1.5f);
             }
-            Dunya.I.Cik(ref g, ref hz);
+            Dunya.I.Cik(ref g, ref hz, .5f);
             var a = Asker.Al(t, istek.tur, Dunya.Yere(g, hz), istek.isim);
             a.isimT = istek.goster ? 1e6f : 0f;
             a.resim = istek.resim ?? "";
@@ -720,7 +720,7 @@ public class Savas : MonoBehaviour
                         Efekt.I.Kivilcim(v.p, (v.n - v.p).normalized);
                     else
                         Efekt.I.Isabet(v.p, (v.n - v.p).normalized);
-                    v.b.Hasar(v.h, v.n);
+                    v.b.Hasar(v.h, v.n, false);
                     if (!v.b.canli) Vurdu(v.k, v.b, null);
                 }
             }

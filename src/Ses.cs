@@ -237,7 +237,7 @@ public class Ses : MonoBehaviour
         I.olayDuck = Mathf.Max(I.olayDuck, d);
     }
 
-    public static AudioSource Dongu(GameObject go, string ad, float guc, float ton)
+    public static AudioSource Dongu(GameObject go, string ad, float guc, float ton = 1f)
     {
         if (!I) return null;
         var c = I.Klip(ad);

@@ -1,0 +1,50 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the game as a user does: the player with the game's arguments and input lines.</summary>
+static class Oyuncu
+{
+    public static string Kok
+    {
+        get
+        {
+            var d = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(d.FullName, "stubs", "Oynatici", "Oynatici.csproj"))) d = d.Parent;
+            return d.FullName;
+        }
+    }
+
+    /// <summary>A fresh folder for the run's output and PlayerPrefs.</summary>
+    public static string Klasor()
+    {
+        string k = Path.Combine(Path.GetTempPath(), "cephe_" + Guid.NewGuid().ToString("N")[..8]);
+        Directory.CreateDirectory(k);
+        return k;
+    }
+
+    /// <summary>Runs the player until it quits (or the wall-clock limit), returns its log.</summary>
+    public static string Calis(string klasor, string argumanlar, string girdi = null, int sn = 120, string sunucu = null)
+    {
+        string dll = Directory.GetFiles(Path.Combine(Kok, "stubs", "Oynatici", "bin"), "Oynatici.dll", SearchOption.AllDirectories)[0];
+        var p = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + argumanlar)
+        { RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true, WorkingDirectory = klasor };
+        p.Environment["XDG_CONFIG_HOME"] = Path.Combine(klasor, "ayar");
+        var log = new StringBuilder();
+        using var s = Process.Start(p);
+        s.OutputDataReceived += (_, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
+        s.ErrorDataReceived += (_, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
+        s.BeginOutputReadLine(); s.BeginErrorReadLine();
+        if (girdi != null) s.StandardInput.Write(girdi);
+        if (!s.WaitForExit(sn * 1000)) s.Kill(true);
+        s.WaitForExit();
+        lock (log) return log.ToString();
+    }
+
+    /// <summary>The game started in this process, run frame by frame through the stand-in's loop.</summary>
+    public static void Kareler(int n) { for (int i = 0; i < n; i++) Motor.Kare(); }
+}
