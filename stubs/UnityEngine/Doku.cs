@@ -134,21 +134,27 @@ namespace UnityEngine
             }
             return b;
         }
-        public byte[] EncodeToPNG()
+        // Tek renkli dokuların (boş ekran görüntüleri) kodlaması boyut, renk ve kaliteye göre saklanır
+        static readonly Dictionary<(int, int, int, uint, int), byte[]> tekKod = new Dictionary<(int, int, int, uint, int), byte[]>();
+        byte[] Kodla(int tur, int kalite)
         {
             Oku();
+            var c = px[0];
+            bool tek = true;
+            for (int i = 1; i < px.Length && tek; i++) tek = px[i].r == c.r && px[i].g == c.g && px[i].b == c.b && px[i].a == c.a;
+            var k = (tur, en, boy, (uint)(c.r | c.g << 8 | c.b << 16 | c.a << 24), kalite);
+            if (tek && tekKod.TryGetValue(k, out var h)) return (byte[])h.Clone();
             using var m = new MemoryStream();
-            new StbImageWriteSharp.ImageWriter().WritePng(Bayt(), en, boy, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, m);
-            return m.ToArray();
+            var w = new StbImageWriteSharp.ImageWriter();
+            if (tur == 0) w.WritePng(Bayt(), en, boy, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, m);
+            else w.WriteJpg(Bayt(), en, boy, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, m, kalite);
+            var b = m.ToArray();
+            if (tek) { if (tekKod.Count > 16) tekKod.Clear(); tekKod[k] = (byte[])b.Clone(); }
+            return b;
         }
+        public byte[] EncodeToPNG() => Kodla(0, 0);
         public byte[] EncodeToJPG() => EncodeToJPG(75);
-        public byte[] EncodeToJPG(int kalite)
-        {
-            Oku();
-            using var m = new MemoryStream();
-            new StbImageWriteSharp.ImageWriter().WriteJpg(Bayt(), en, boy, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, m, Math.Clamp(kalite, 1, 100));
-            return m.ToArray();
-        }
+        public byte[] EncodeToJPG(int kalite) => Kodla(1, Math.Clamp(kalite, 1, 100));
         /// <summary>Decodes a PNG or JPEG into this texture, resizing it; false when the data is no image.</summary>
         public bool LoadImage(byte[] d) => LoadImage(d, false);
         public bool LoadImage(byte[] d, bool birak)

@@ -87,6 +87,7 @@ namespace UnityEngine
                         var b = t.gameObject.AddComponent(Tur(p[i]));
                         var m = b.GetType().GetProperty("sharedMesh");
                         if (m != null && m.CanWrite && m.GetValue(b) == null) m.SetValue(b, new Mesh { name = t.name });
+                        if (b is Renderer r) r.sharedMaterial = new Material((Shader)null) { name = ad };
                     }
                 }
                 return kok;

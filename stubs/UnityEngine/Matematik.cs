@@ -20,11 +20,6 @@ namespace UnityEngine
     {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-        public float this[int i]
-        {
-            get => i == 0 ? x : i == 1 ? y : throw new IndexOutOfRangeException("Invalid Vector2 index!");
-            set { if (i == 0) x = value; else if (i == 1) y = value; else throw new IndexOutOfRangeException("Invalid Vector2 index!"); }
-        }
         public static Vector2 zero => new Vector2(0, 0);
         public static Vector2 one => new Vector2(1, 1);
         public static Vector2 up => new Vector2(0, 1);
@@ -192,9 +187,8 @@ namespace UnityEngine
                 }
                 return new Vector3(Aci(ax), Aci(ay), Aci(az));
             }
-            set => this = Euler(value);
         }
-        static float Aci(float r) { float d = r * Mathf.Rad2Deg; d %= 360f; if (d < 0) d += 360f; return d >= 360f ? 0 : d; }
+        static float Aci(float r) { float d = r * Mathf.Rad2Deg; d %= 360f; if (d < 0) d += 360f; return d >= 360f || d == 0 ? 0 : d; }
 
         public static Quaternion AngleAxis(float aci, Vector3 eksen)
         {
@@ -535,8 +529,7 @@ namespace UnityEngine
             t = Mathf.Clamp01(t);
             return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
         }
-        public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
+        public static Color HSVToRGB(float H, float S, float V)
         {
             var c = white;
             if (S == 0) { c.r = c.g = c.b = V; return c; }
@@ -554,7 +547,6 @@ namespace UnityEngine
                 case 6: c.r = V; c.g = p; c.b = q; break;
                 case 7: c.r = V; c.g = t; c.b = p; break;
             }
-            if (!hdr) { c.r = Mathf.Clamp01(c.r); c.g = Mathf.Clamp01(c.g); c.b = Mathf.Clamp01(c.b); }
             return c;
         }
         public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
@@ -587,11 +579,11 @@ namespace UnityEngine
     {
         Vector3 m, y;
         public Bounds(Vector3 center, Vector3 size) { m = center; y = size * 0.5f; }
-        public Vector3 center { get => m; set => m = value; }
-        public Vector3 size { get => y * 2f; set => y = value * 0.5f; }
-        public Vector3 extents { get => y; set => y = value; }
-        public Vector3 min { get => m - y; set => Kur(value, max); }
-        public Vector3 max { get => m + y; set => Kur(min, value); }
+        public Vector3 center => m;
+        public Vector3 size => y * 2f;
+        public Vector3 extents => y;
+        public Vector3 min => m - y;
+        public Vector3 max => m + y;
         void Kur(Vector3 a, Vector3 b) { y = (b - a) * 0.5f; m = a + y; }
         public bool Contains(Vector3 p)
         {
@@ -622,14 +614,12 @@ namespace UnityEngine
     {
         float px, py, pw, ph;
         public Rect(float x, float y, float width, float height) { px = x; py = y; pw = width; ph = height; }
-        public float x { get => px; set => px = value; }
-        public float y { get => py; set => py = value; }
-        public float width { get => pw; set => pw = value; }
-        public float height { get => ph; set => ph = value; }
+        public float x => px;
+        public float y => py;
+        public float width => pw;
+        public float height => ph;
         public Vector2 min => new Vector2(Math.Min(px, px + pw), Math.Min(py, py + ph));
         public Vector2 max => new Vector2(Math.Max(px, px + pw), Math.Max(py, py + ph));
-        public Vector2 center => new Vector2(px + pw / 2f, py + ph / 2f);
-        public Vector2 size => new Vector2(pw, ph);
         public bool Equals(Rect o) => px.Equals(o.px) && py.Equals(o.py) && pw.Equals(o.pw) && ph.Equals(o.ph);
         public override bool Equals(object o) => o is Rect r && Equals(r);
         public override int GetHashCode() => px.GetHashCode() ^ (pw.GetHashCode() << 2) ^ (py.GetHashCode() >> 2) ^ (ph.GetHashCode() >> 1);
@@ -643,8 +633,8 @@ namespace UnityEngine
         Vector3 n; float d;
         public Plane(Vector3 inNormal, Vector3 inPoint) { n = inNormal.normalized; d = -Vector3.Dot(n, inPoint); }
         public Plane(Vector3 inNormal, float d) { n = inNormal.normalized; this.d = d; }
-        public Vector3 normal { get => n; set => n = value; }
-        public float distance { get => d; set => d = value; }
+        public Vector3 normal => n;
+        public float distance => d;
         public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(n, p) + d;
         public override string ToString() => "(normal:" + n.ToString() + ", distance:" + d.ToString("F2", Bic.K) + ")";
     }
@@ -653,8 +643,8 @@ namespace UnityEngine
     {
         Vector3 o, y;
         public Ray(Vector3 origin, Vector3 direction) { o = origin; y = direction.normalized; }
-        public Vector3 origin { get => o; set => o = value; }
-        public Vector3 direction { get => y; set => y = value.normalized; }
+        public Vector3 origin => o;
+        public Vector3 direction => y;
         public Vector3 GetPoint(float u) => o + y * u;
         public override string ToString() => "Origin: " + o.ToString() + ", Dir: " + y.ToString();
     }

@@ -185,8 +185,8 @@ namespace UnityEngine
         {
             if (yok) return;
             foreach (var t in tr.cocuklar.ToArray()) t.gameObject.Yoket();
-            foreach (var c in bilesen.ToArray()) c.Yoket();
-            yok = true;
+            foreach (var c in bilesen.ToArray()) if (c != tr) c.Yoket();
+            yok = tr.yok = true;
             tr.parent?.cocuklar.Remove(tr);
             Motor.nesneler.Remove(this);
         }
