@@ -1082,7 +1082,7 @@ public class Dunya : MonoBehaviour
         {
             var e = q; if (e.h > 2.5f) continue;
             var d = new Vector2(x - e.m.x, z - e.m.y);
-            if (Mathf.Abs(d.x * e.u.x + d.y * e.u.y) < e.a + .2f && Mathf.Abs(-d.x * e.u.y + d.y * e.u.x) < e.b + .2f) return false;
+            if (Mathf.Abs(d.x * e.u.x + d.y * e.u.y) < e.a + .2f && Mathf.Abs(-d.x * e.u.y + d.y * e.u.x) < e.b + .2f) return true;
         }
         return false;
     }

@@ -102,7 +102,7 @@ public class Savas : MonoBehaviour
             // count.
             var q = tur >= Tur.Zirhli ? aracYedek[t] : yedek[t];
             if (q.Count >= 900) break;
-            q.Enqueue(new Istek { tur = tur, isim = isim, resim = resim ?? "", goster = isim.Length > 0 });
+            q.Enqueue(new Istek { tur = tur, isim = isim, resim = resim ?? "", goster = isim.Length > 0 && !gizli });
         }
         destek[t] += adet;
         sonOlayT = Time.time;

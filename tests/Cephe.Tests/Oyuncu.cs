@@ -9,16 +9,6 @@ using UnityEngine;
 /// <summary>Starts the game as a user does: the player with the game's arguments and input lines.</summary>
 static class Oyuncu
 {
-    public static string Kok
-    {
-        get
-        {
-            var d = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(d.FullName, "stubs", "Oynatici", "Oynatici.csproj"))) d = d.Parent;
-            return d.FullName;
-        }
-    }
-
     /// <summary>A fresh folder for the run's output and PlayerPrefs.</summary>
     public static string Klasor()
     {
@@ -30,7 +20,7 @@ static class Oyuncu
     /// <summary>Runs the player until it quits (or the wall-clock limit), returns its log.</summary>
     public static string Calis(string klasor, string argumanlar, string girdi = null, int sn = 120, string sunucu = null)
     {
-        string dll = Directory.GetFiles(Path.Combine(Kok, "stubs", "Oynatici", "bin"), "Oynatici.dll", SearchOption.AllDirectories)[0];
+        string dll = Path.Combine(AppContext.BaseDirectory, "Oynatici.dll");
         var p = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + argumanlar)
         { RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true, WorkingDirectory = klasor };
         p.Environment["XDG_CONFIG_HOME"] = Path.Combine(klasor, "ayar");
