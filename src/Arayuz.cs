@@ -756,7 +756,7 @@ public class Arayuz : MonoBehaviour
         surumAdres = adres;
         if (surumDugme)
         {
-            surumDugme.GetComponentInChildren<Text>().text = "YENİ SÜRÜM VAR: " + s + "   İNDİR";
+            surumDugme.GetComponentInChildren<Text>(true).text = "YENİ SÜRÜM VAR: " + s + "   İNDİR";
             surumDugme.SetActive(true);
         }
     }

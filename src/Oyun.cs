@@ -57,6 +57,7 @@ public class Oyun : MonoBehaviour
         if (test)
             Random.InitState(5); // hata ayıklama yeniden üretilebilir
         Ses.genel = PlayerPrefs.GetFloat("ses", 0.8f);
+        Seslendirme.kip = PlayerPrefs.GetInt("seslendirme", 2); // the menus show it before Seslendirme is added
         // graphicsMemorySize is in MB. A saved choice always wins over the detected one.
         kalite = PlayerPrefs.HasKey("kalite") ? PlayerPrefs.GetInt("kalite") :
                  SystemInfo.graphicsMemorySize >= 7000 ? 3 :

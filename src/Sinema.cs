@@ -166,7 +166,7 @@ public class Sinema : MonoBehaviour {
         UnityEngine.Object.Destroy(img);
         kare++;
         // Fiziksel zaman timeScale ile kayar (yavas), kaydin karesi fps'de eklenir — film TAM plan suresinde biter
-        t += 1f / fps;
+        t = (float)kare / fps;
       }
       // Reset after every plan type, so a game-camera plan never carries into the next one.
       Kamera.I.zorPlan = -1;

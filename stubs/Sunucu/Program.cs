@@ -1,7 +1,7 @@
 // Stand-in of the game's server, on this machine only (http://127.0.0.1:PORT/, port from the first
 // argument, 8787 by default). GET /durum always refuses the game code, whatever is sent; /ws is not
 // served. It also serves the version file, the gift picture list and the pictures (/img?u=ADDRESS)
-// from the veri folder beside the binary. Every other path is 404.
+// from the veri folder beside the binary. Every other path is 404. Each request is printed as a line.
 using System;
 using System.IO;
 using System.Linq;
@@ -38,6 +38,7 @@ static class Sunucu
     {
         var q = c.Request; var y = c.Response;
         string yol = q.Url.AbsolutePath;
+        Console.WriteLine(q.HttpMethod + " " + q.RawUrl);
         // Kod ne olursa olsun reddedilir; oyun "mesaj"ı gösterir.
         if (yol == "/durum") { Yaz(y, 200, "application/json; charset=utf-8", Encoding.UTF8.GetBytes("{\"ok\":false,\"mesaj\":\"" + RET + "\"}")); return; }
         if (q.HttpMethod != "GET" && q.HttpMethod != "HEAD") { Yok(y, 405); return; }

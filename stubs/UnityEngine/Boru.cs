@@ -124,13 +124,12 @@ namespace UnityEngine.Rendering
             c = (T)components.Find(x => x is T);
             return c != null;
         }
-        public void Remove<T>() where T : VolumeComponent => components.RemoveAll(c => c is T);
     }
 
     public class Volume : MonoBehaviour
     {
         public bool isGlobal = true;
-        public float priority, weight = 1f, blendDistance;
+        public float priority, weight = 1f;
         public VolumeProfile sharedProfile;
         public VolumeProfile profile
         {
@@ -146,7 +145,6 @@ namespace UnityEngine.Rendering
         static RenderPipelineAsset boru = Universal.UniversalRenderPipelineAsset.Varsayilan();
         /// <summary>The game runs on URP: a pipeline asset with the engine's defaults.</summary>
         public static RenderPipelineAsset currentRenderPipeline => boru;
-        public static RenderPipelineAsset defaultRenderPipeline { get => boru; set => boru = value; }
     }
 }
 
@@ -164,7 +162,6 @@ namespace UnityEngine.Rendering.Universal
         public AntialiasingQuality antialiasingQuality { get; set; } = AntialiasingQuality.High;
         public bool renderShadows { get; set; } = true;
         public bool dithering { get; set; }
-        public bool stopNaN { get; set; }
     }
 
     public abstract class ScriptableRendererFeature : ScriptableObject
@@ -202,7 +199,6 @@ namespace UnityEngine.Rendering.Universal
         public int shadowCascadeCount { get; set; } = 1;
         public float cascade2Split { get; set; } = 0.25f;
         public int mainLightShadowmapResolution { get; set; } = 2048;
-        public bool supportsHDR { get; set; } = true;
     }
 
     public sealed class TonemappingModeParameter : VolumeParameter<TonemappingMode>

@@ -17,12 +17,8 @@ namespace UnityEngine
         internal int h;
         internal float nt;
         public int shortNameHash => h;
-        public int fullPathHash => h == 0 ? 0 : Animator.StringToHash("Base Layer." + Animator.Ad(h));
         public float normalizedTime => nt;
-        public float length => h == 0 ? 0f : 1f;
-        public float speed => 1f;
-        public bool loop => true;
-        public bool IsName(string ad) => h != 0 && (Animator.StringToHash(ad) == h || Animator.StringToHash(ad) == fullPathHash);
+        public bool IsName(string ad) => h != 0 && Animator.StringToHash(ad) == h;
     }
 
     /// <summary>
@@ -31,7 +27,6 @@ namespace UnityEngine
     /// </summary>
     public class Animator : Behaviour
     {
-        static readonly Dictionary<int, string> adlar = new Dictionary<int, string>();
         static readonly uint[] tablo = Tablo();
         static uint[] Tablo()
         {
@@ -44,11 +39,8 @@ namespace UnityEngine
         {
             uint c = 0xFFFFFFFFu;
             foreach (byte b in Encoding.UTF8.GetBytes(ad ?? "")) c = tablo[(c ^ b) & 0xFF] ^ (c >> 8);
-            int h = (int)~c;
-            lock (adlar) adlar[h] = ad;
-            return h;
+            return (int)~c;
         }
-        internal static string Ad(int h) { lock (adlar) return adlar.TryGetValue(h, out var a) ? a : ""; }
 
         struct Durum { public int h; public float t0, bas; }
         sealed class Katman { public Durum simdi, sonra; public bool gecis; public float gBas, gSure, agirlik; }
@@ -94,13 +86,10 @@ namespace UnityEngine
 
         public void SetFloat(string ad, float f) => H.sayi[StringToHash(ad)] = f;
         public void SetFloat(int h, float f) => H.sayi[h] = f;
-        public float GetFloat(string ad) => GetFloat(StringToHash(ad));
         public float GetFloat(int h) => H.sayi.TryGetValue(h, out float f) ? f : 0f;
         public void SetLayerWeight(int i, float w) => K(i).agirlik = w;
-        public float GetLayerWeight(int i) => K(i).agirlik;
 
         /// <summary>NegativeInfinity keeps a state that is already playing where it is.</summary>
-        public void Play(string ad, int katman = -1, float nt = float.NegativeInfinity) => Play(StringToHash(ad), katman, nt);
         public void Play(int h, int katman = -1, float nt = float.NegativeInfinity)
         {
             var k = K(katman);
@@ -108,7 +97,6 @@ namespace UnityEngine
             k.simdi = new Durum { h = h, t0 = Time.time, bas = float.IsNegativeInfinity(nt) ? 0f : nt };
             k.gecis = false;
         }
-        public void CrossFadeInFixedTime(string ad, float sure, int katman = -1, float bas = 0f) => CrossFadeInFixedTime(StringToHash(ad), sure, katman, bas);
         public void CrossFadeInFixedTime(int h, float sure, int katman = -1, float bas = 0f)
         {
             var k = K(katman);
@@ -119,7 +107,6 @@ namespace UnityEngine
             if (k.gecis) k.simdi = k.sonra;
             k.sonra = d; k.gecis = true; k.gBas = Time.time; k.gSure = sure;
         }
-        public void CrossFade(int h, float sure, int katman = -1, float bas = float.NegativeInfinity) => CrossFadeInFixedTime(h, sure, katman, bas);
 
         public bool IsInTransition(int i) => K(i).gecis;
         AnimatorStateInfo Bilgi(Durum d) => new AnimatorStateInfo { h = d.h, nt = d.h == 0 ? 0f : d.bas + (Time.time - d.t0) * speed };

@@ -56,13 +56,11 @@ namespace UnityEngine
             get => (int[])alt[0].Clone();
             set { alt = new[] { value == null ? new int[0] : (int[])value.Clone() }; RecalculateBounds(); }
         }
-        public int[] GetTriangles(int s) => (int[])alt[s].Clone();
 
         public void SetVertices(List<Vector3> l) => v = l.ToArray();
         public void SetVertices(Vector3[] a) => vertices = a;
         public void SetNormals(List<Vector3> l) => n = l.ToArray();
         public void SetNormals(Vector3[] a) => normals = a;
-        public void SetTangents(List<Vector4> l) => tg = l.ToArray();
         public void SetColors(List<Color> l) => rk = l.ToArray();
         public void SetColors(List<Color32> l) => rk = l.ConvertAll(c => (Color)c).ToArray();
         public void SetColors(Color[] a) => colors = a;
@@ -75,12 +73,6 @@ namespace UnityEngine
             alt[s] = (int[])a.Clone();
             if (sinirlar) RecalculateBounds();
         }
-        public void Clear()
-        {
-            v = new Vector3[0]; n = new Vector3[0]; tg = new Vector4[0]; u0 = new Vector2[0]; u1 = new Vector2[0];
-            rk = new Color[0]; alt = new[] { new int[0] }; sinir = default;
-        }
-        public void MarkDynamic() { }
         public void UploadMeshData(bool birak) { if (birak) okunur = false; }
 
         public void RecalculateBounds()
@@ -142,53 +134,24 @@ namespace UnityEngine
 
     public sealed class MeshFilter : Component
     {
-        bool kendi;
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh
-        {
-            get
-            {
-                if (!kendi && sharedMesh != null) { sharedMesh = Instantiate(sharedMesh); kendi = true; }
-                return sharedMesh;
-            }
-            set { sharedMesh = value; kendi = false; }
-        }
     }
 
     public class Renderer : Component
     {
         Material[] mz = new Material[0];
-        bool kendi;
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
         public bool isVisible => false;
-        public int sortingOrder { get; set; }
         public Material sharedMaterial
         {
             get => mz.Length > 0 ? mz[0] : null;
-            set { mz = mz.Length > 0 ? (Material[])mz.Clone() : new Material[1]; mz[0] = value; kendi = false; }
+            set { mz = mz.Length > 0 ? (Material[])mz.Clone() : new Material[1]; mz[0] = value; }
         }
         public Material[] sharedMaterials
         {
             get => (Material[])mz.Clone();
-            set { mz = value == null ? new Material[0] : (Material[])value.Clone(); kendi = false; }
-        }
-        public Material material
-        {
-            get { Kendi(); return sharedMaterial; }
-            set => sharedMaterial = value;
-        }
-        public Material[] materials
-        {
-            get { Kendi(); return sharedMaterials; }
-            set => sharedMaterials = value;
-        }
-        void Kendi()
-        {
-            if (kendi) return;
-            mz = Array.ConvertAll(mz, m => m == null ? null : new Material(m) { name = m.name + " (Instance)" });
-            kendi = true;
+            set => mz = value == null ? new Material[0] : (Material[])value.Clone();
         }
         internal virtual Bounds Yerel => default;
         /// <summary>World bounds: the local bounds carried through the transform.</summary>
@@ -226,10 +189,7 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public float size { get; set; } = 1f;
         public Vector3 localReferencePoint { get; set; }
-        public int lodCount => kd.Length;
         public void SetLODs(LOD[] l) => kd = Array.ConvertAll(l, x => new LOD(x.screenRelativeTransitionHeight, x.renderers == null ? new Renderer[0] : (Renderer[])x.renderers.Clone()) { fadeTransitionWidth = x.fadeTransitionWidth });
-        public LOD[] GetLODs() => (LOD[])kd.Clone();
-        public void ForceLOD(int i) { }
         /// <summary>Reference point and size from the bounds of the listed renderers, as the engine does.</summary>
         public void RecalculateBounds()
         {
@@ -253,14 +213,11 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Shader> bulunan = new Dictionary<string, Shader>();
         static readonly Dictionary<string, int> kimlik = new Dictionary<string, int>();
-        static readonly List<string> adlar = new List<string>();
-        internal static readonly Dictionary<int, object> genel = new Dictionary<int, object>();
-        static readonly HashSet<string> genelAnahtar = new HashSet<string>();
+        static readonly Dictionary<int, object> genel = new Dictionary<int, object>();
 
         Shader() { }
         internal Shader(string ad) { name = ad; }
 
-        public bool isSupported => true;
         public int renderQueue => 2000;
 
         /// <summary>A shader of that name (the same one for each name).</summary>
@@ -272,26 +229,16 @@ namespace UnityEngine
         }
         public static int PropertyToID(string ad)
         {
-            if (!kimlik.TryGetValue(ad, out int i)) { i = adlar.Count + 1; kimlik[ad] = i; adlar.Add(ad); }
+            if (!kimlik.TryGetValue(ad, out int i)) kimlik[ad] = i = kimlik.Count + 1;
             return i;
         }
-        internal static string Ad(int i) => i > 0 && i <= adlar.Count ? adlar[i - 1] : null;
 
         public static void SetGlobalFloat(string a, float f) => genel[PropertyToID(a)] = f;
         public static void SetGlobalFloat(int a, float f) => genel[a] = f;
-        public static void SetGlobalInt(string a, int f) => genel[PropertyToID(a)] = (float)f;
         public static void SetGlobalVector(string a, Vector4 f) => genel[PropertyToID(a)] = f;
         public static void SetGlobalVector(int a, Vector4 f) => genel[a] = f;
-        public static void SetGlobalColor(string a, Color f) => genel[PropertyToID(a)] = f;
         public static void SetGlobalTexture(string a, Texture f) => genel[PropertyToID(a)] = f;
         public static void SetGlobalTexture(int a, Texture f) => genel[a] = f;
-        public static void SetGlobalMatrix(string a, Matrix4x4 f) => genel[PropertyToID(a)] = f;
-        public static float GetGlobalFloat(string a) => genel.TryGetValue(PropertyToID(a), out var o) && o is float f ? f : 0f;
-        public static Vector4 GetGlobalVector(string a) => genel.TryGetValue(PropertyToID(a), out var o) && o is Vector4 f ? f : Vector4.zero;
-        public static Texture GetGlobalTexture(string a) => genel.TryGetValue(PropertyToID(a), out var o) ? o as Texture : null;
-        public static void EnableKeyword(string k) => genelAnahtar.Add(k);
-        public static void DisableKeyword(string k) => genelAnahtar.Remove(k);
-        public static bool IsKeywordEnabled(string k) => genelAnahtar.Contains(k);
     }
 
     public class Material : Object
@@ -320,21 +267,13 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public bool enableInstancing { get; set; }
         public int renderQueue { get => kuyruk >= 0 ? kuyruk : shader != null ? shader.renderQueue : 2000; set => kuyruk = value; }
-        public string[] shaderKeywords { get { var a = new string[anahtar.Count]; anahtar.CopyTo(a); return a; } set => anahtar = new HashSet<string>(value ?? new string[0]); }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         static int K(string a) => Shader.PropertyToID(a);
-        public bool HasProperty(string a) => HasProperty(K(a));
-        public bool HasProperty(int a) => sayi.ContainsKey(a) || vek.ContainsKey(a) || doku.ContainsKey(a);
-
         public void SetFloat(string a, float f) => sayi[K(a)] = f;
         public void SetFloat(int a, float f) => sayi[a] = f;
-        public void SetInt(string a, int f) => sayi[K(a)] = f;
-        public void SetInt(int a, int f) => sayi[a] = f;
         public float GetFloat(string a) => GetFloat(K(a));
         public float GetFloat(int a) => sayi.TryGetValue(a, out float f) ? f : 0f;
-        public int GetInt(string a) => (int)GetFloat(a);
         public void SetColor(string a, Color c) => vek[K(a)] = c;
         public void SetColor(int a, Color c) => vek[a] = c;
         public Color GetColor(string a) => GetColor(K(a));
@@ -350,12 +289,6 @@ namespace UnityEngine
         public void EnableKeyword(string k) => anahtar.Add(k);
         public void DisableKeyword(string k) => anahtar.Remove(k);
         public bool IsKeywordEnabled(string k) => anahtar.Contains(k);
-        public void CopyPropertiesFromMaterial(Material m)
-        {
-            foreach (var x in m.sayi) sayi[x.Key] = x.Value;
-            foreach (var x in m.vek) vek[x.Key] = x.Value;
-            foreach (var x in m.doku) doku[x.Key] = x.Value;
-        }
     }
 
     public struct RenderParams
@@ -372,11 +305,8 @@ namespace UnityEngine
     /// <summary>Draw calls: nothing is drawn.</summary>
     public static class Graphics
     {
-        public static void RenderMesh(in RenderParams p, Mesh m, int alt, Matrix4x4 mat) { }
         public static void RenderMeshInstanced<T>(in RenderParams p, Mesh m, int alt, T[] veri, int adet = -1, int bas = 0) where T : unmanaged { }
         public static void RenderMeshInstanced<T>(in RenderParams p, Mesh m, int alt, List<T> veri, int adet = -1, int bas = 0) where T : unmanaged { }
-        public static void DrawMesh(Mesh m, Matrix4x4 mat, Material mz, int katman) { }
-        public static void DrawMeshInstanced(Mesh m, int alt, Material mz, Matrix4x4[] mat, int adet) { }
     }
 
     public class Light : Behaviour
@@ -385,13 +315,10 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public LightShadows shadows { get; set; }
         public float shadowStrength { get; set; } = 1f;
         public float shadowBias { get; set; } = 0.05f;
         public float shadowNormalBias { get; set; } = 0.4f;
-        public float bounceIntensity { get; set; } = 1f;
-        public int cullingMask { get; set; } = -1;
     }
 
     public static class RenderSettings
@@ -399,8 +326,6 @@ namespace UnityEngine
         public static Light sun { get; set; }
         public static Material skybox { get; set; }
         public static AmbientMode ambientMode { get; set; }
-        public static Color ambientLight { get; set; } = new Color(0.212f, 0.227f, 0.259f);
-        public static float ambientIntensity { get; set; } = 1f;
         public static SphericalHarmonicsL2 ambientProbe { get; set; }
         public static DefaultReflectionMode defaultReflectionMode { get; set; }
         public static float reflectionIntensity { get; set; } = 1f;
@@ -408,8 +333,6 @@ namespace UnityEngine
         public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
         public static Color fogColor { get; set; } = new Color(0.5f, 0.5f, 0.5f);
         public static float fogDensity { get; set; } = 0.01f;
-        public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; } = 300f;
     }
 
     public class ReflectionProbe : Behaviour
@@ -419,16 +342,12 @@ namespace UnityEngine
         public ReflectionProbeRefreshMode refreshMode { get; set; }
         public ReflectionProbeTimeSlicingMode timeSlicingMode { get; set; }
         public Vector3 size { get; set; } = new Vector3(10, 10, 10);
-        public Vector3 center { get; set; }
         public int resolution { get; set; } = 128;
         public bool hdr { get; set; } = true;
         public float intensity { get; set; } = 1f;
         public int cullingMask { get; set; } = -1;
         public int importance { get; set; } = 1;
-        public bool boxProjection { get; set; }
         public int RenderProbe() => ++sayac;
-        public int RenderProbe(RenderTexture t) => ++sayac;
-        public bool IsFinishedRendering(int i) => true;
     }
 
     public struct FrameTiming

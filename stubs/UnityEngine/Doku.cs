@@ -57,12 +57,6 @@ namespace UnityEngine
             if (x < 0 || y < 0 || x >= en || y >= boy) return;
             px[y * en + x] = c;
         }
-        public Color GetPixel(int x, int y)
-        {
-            Oku();
-            x = Kenar(x, en); y = Kenar(y, boy);
-            return px[y * en + x];
-        }
         int Kenar(int i, int n)
         {
             if (wrapMode == TextureWrapMode.Repeat) { i %= n; return i < 0 ? i + n : i; }
@@ -83,7 +77,6 @@ namespace UnityEngine
             if (c.Length < px.Length) throw new ArgumentException("SetPixels: array too small");
             for (int i = 0; i < px.Length; i++) px[i] = c[i];
         }
-        public Color[] GetPixels() { Oku(); return Array.ConvertAll(px, c => (Color)c); }
         public void SetPixels32(Color32[] c)
         {
             if (c.Length < px.Length) throw new ArgumentException("SetPixels32: array too small");
@@ -113,11 +106,6 @@ namespace UnityEngine
         public void Apply() => Apply(true, false);
         public void Apply(bool mip) => Apply(mip, false);
         public void Apply(bool mip, bool birak) { if (birak) okunur = false; }
-        public bool Reinitialize(int w, int h)
-        {
-            en = Math.Max(1, w); boy = Math.Max(1, h); px = new Color32[en * boy];
-            return true;
-        }
 
         /// <summary>Rows top first, 4 bytes a pixel, as the encoders take them.</summary>
         byte[] Bayt()
@@ -189,12 +177,6 @@ namespace UnityEngine
         internal override Object Klon() { var k = (Texture3D)base.Klon(); if (px != null) k.px = (Color32[])px.Clone(); return k; }
         public override bool isReadable => okunur;
         public void SetPixels(Color[] c) { for (int i = 0; i < px.Length && i < c.Length; i++) px[i] = c[i]; }
-        public Color[] GetPixels()
-        {
-            if (!okunur) throw new InvalidOperationException("Texture '" + name + "' is not readable.");
-            return Array.ConvertAll(px, c => (Color)c);
-        }
-        public void Apply() => Apply(true, false);
         public void Apply(bool mip, bool birak) { if (birak) { okunur = false; px = new Color32[0]; } }
     }
 
@@ -206,7 +188,6 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTexture(int w, int h, int d) : this(w, h, d, RenderTextureFormat.Default) { }
         public RenderTexture(int w, int h, int d, RenderTextureFormat f) { en = w; boy = h; depth = d; format = f; }
-        public bool IsCreated() => var;
         public bool Create() => var = true;
         public void Release() => var = false;
     }

@@ -32,15 +32,10 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public int cullingMask { get; set; } = -1;
         public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
-        public bool useOcclusionCulling { get; set; } = true;
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
 
@@ -56,9 +51,6 @@ namespace UnityEngine
         }
         /// <summary>Width over height of the target, unless set.</summary>
         public float aspect { get => oran > 0f ? oran : (float)pixelWidth / pixelHeight; set => oran = value; }
-        public void ResetAspect() => oran = -1f;
-
-        public void Render() { }
 
         Vector3 Konum => transform.position;
         Quaternion Yon => transform.rotation;
@@ -67,8 +59,6 @@ namespace UnityEngine
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
             Vector3 c = Quaternion.Inverse(Yon) * (p - Konum);
-            if (orthographic)
-                return new Vector3(0.5f + 0.5f * c.x / (orthographicSize * aspect), 0.5f + 0.5f * c.y / orthographicSize, c.z);
             float z = Math.Abs(c.z) < 1e-7f ? (c.z < 0f ? -1e-7f : 1e-7f) : c.z, t = Tan;
             return new Vector3(0.5f + 0.5f * c.x / (z * t * aspect), 0.5f + 0.5f * c.y / (z * t), c.z);
         }
@@ -82,24 +72,12 @@ namespace UnityEngine
             var r = pixelRect;
             return new Vector3((s.x - r.x) / r.width, (s.y - r.y) / r.height, s.z);
         }
-        public Vector3 ViewportToScreenPoint(Vector3 v)
-        {
-            var r = pixelRect;
-            return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z);
-        }
-        /// <summary>The camera-space direction through a viewport point, with z = 1.</summary>
-        Vector3 Isin(Vector3 v) => orthographic ? Vector3.forward
-            : new Vector3((2f * v.x - 1f) * Tan * aspect, (2f * v.y - 1f) * Tan, 1f);
-        Vector3 Yerel(Vector3 v, float z) => orthographic
-            ? new Vector3((2f * v.x - 1f) * orthographicSize * aspect, (2f * v.y - 1f) * orthographicSize, z)
-            : Isin(v) * z;
-        public Vector3 ViewportToWorldPoint(Vector3 v) => Konum + Yon * Yerel(v, v.z);
-        public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(ScreenToViewportPoint(s));
         /// <summary>A ray from the near plane through the viewport point.</summary>
         public Ray ViewportPointToRay(Vector3 v)
         {
-            Vector3 o = Konum + Yon * Yerel(v, nearClipPlane);
-            return new Ray(o, orthographic ? Yon * Vector3.forward : (o - Konum));
+            var d = new Vector3((2f * v.x - 1f) * Tan * aspect, (2f * v.y - 1f) * Tan, 1f);
+            Vector3 o = Konum + Yon * (d * nearClipPlane);
+            return new Ray(o, Yon * d);
         }
         public Ray ScreenPointToRay(Vector3 s) => ViewportPointToRay(ScreenToViewportPoint(s));
     }
@@ -115,21 +93,12 @@ namespace UnityEngine
             Quaternion q = c.transform.rotation;
             Vector3 f = q * Vector3.forward, r = q * Vector3.right, u = q * Vector3.up;
             float n = c.nearClipPlane, z = c.farClipPlane;
-            if (c.orthographic)
-            {
-                float h = c.orthographicSize, w = h * c.aspect;
-                p[0] = new Plane(r, o - r * w); p[1] = new Plane(-r, o + r * w);
-                p[2] = new Plane(u, o - u * h); p[3] = new Plane(-u, o + u * h);
-            }
-            else
-            {
-                float ty = Mathf.Tan(c.fieldOfView * 0.5f * Mathf.Deg2Rad), tx = ty * c.aspect;
-                // Her yan düzlem kameranın konumundan geçer; normal, kenar ışınına dik ve içe doğru
-                p[0] = new Plane(Vector3.Cross(u, f - r * tx).normalized, o);
-                p[1] = new Plane(Vector3.Cross(f + r * tx, u).normalized, o);
-                p[2] = new Plane(Vector3.Cross(f - u * ty, r).normalized, o);
-                p[3] = new Plane(Vector3.Cross(r, f + u * ty).normalized, o);
-            }
+            float ty = Mathf.Tan(c.fieldOfView * 0.5f * Mathf.Deg2Rad), tx = ty * c.aspect;
+            // Her yan düzlem kameranın konumundan geçer; normal, kenar ışınına dik ve içe doğru
+            p[0] = new Plane(Vector3.Cross(u, f - r * tx).normalized, o);
+            p[1] = new Plane(Vector3.Cross(f + r * tx, u).normalized, o);
+            p[2] = new Plane(Vector3.Cross(f - u * ty, r).normalized, o);
+            p[3] = new Plane(Vector3.Cross(r, f + u * ty).normalized, o);
             p[4] = new Plane(f, o + f * n);
             p[5] = new Plane(-f, o + f * z);
         }

@@ -39,7 +39,6 @@ namespace UnityEngine.AI
     public struct NavMeshDataInstance
     {
         internal NavMeshData d;
-        public bool valid => d != null;
     }
 
     public struct NavMeshHit
@@ -127,11 +126,10 @@ namespace UnityEngine.AI
         public bool SetDestination(Vector3 d)
         {
             if (!isActiveAndEnabled) return false;
-            hedef = Nav.Ornek(d, height, AllAreasMaske, out var y) ? y : d;
+            hedef = Nav.Ornek(d, height, NavMesh.AllAreas, out var y) ? y : d;
             yol = true;
             return true;
         }
-        const int AllAreasMaske = NavMesh.AllAreas;
         public void ResetPath() { yol = false; }
         public bool Warp(Vector3 p)
         {

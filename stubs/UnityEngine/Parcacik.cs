@@ -18,7 +18,6 @@ namespace UnityEngine
     public enum ParticleSystemCollisionQuality { High, Medium, Low }
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
     public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Circle = 10, Edge = 12 }
     public enum ParticleSystemVertexStream
     {
         Position, Normal, Tangent, Color, UV, UV2, UV3, UV4, AnimBlend, AnimFrame, Center, VertexID,
@@ -33,18 +32,15 @@ namespace UnityEngine
         public ParticleSystemSortMode sortMode { get; set; }
         public ParticleSystemRenderSpace alignment { get; set; }
         public float sortingFudge { get; set; }
-        public float minParticleSize { get; set; }
         public float maxParticleSize { get; set; } = 0.5f;
         public float velocityScale { get; set; }
         public float lengthScale { get; set; } = 2f;
-        public float cameraVelocityScale { get; set; }
         public Vector3 pivot { get; set; }
         public Vector3 flip { get; set; }
         public bool allowRoll { get; set; } = true;
         public bool enableGPUInstancing { get; set; } = true;
         public Mesh mesh { get; set; }
         public void SetActiveVertexStreams(List<ParticleSystemVertexStream> l) => akis = new List<ParticleSystemVertexStream>(l);
-        public void GetActiveVertexStreams(List<ParticleSystemVertexStream> l) { l.Clear(); l.AddRange(akis); }
     }
 
     public class ParticleSystem : Component
@@ -118,23 +114,17 @@ namespace UnityEngine
             public Vector3 rotation3D { get => r3; set { r3 = value; r3V = true; } }
             public bool applyShapeToPosition { get; set; }
             internal bool OmurVar => omurV;
-            public void ResetPosition() => pV = false;
-            public void ResetVelocity() => vV = false;
-            public void ResetStartSize() => boyV = false;
-            public void ResetStartLifetime() => omurV = false;
-            public void ResetStartColor() => renkV = false;
-            public void ResetRotation() { aciV = false; r3V = false; }
         }
 
         // Modüllerin değerleri: yapı olarak, Instantiate kopyası kendi değerlerini taşısın
         internal struct AnaV
         {
-            public float duration, simHiz; public bool loop, uyan, d3, unscaled; public int max;
-            public MinMaxCurve omur, hiz, boy, aci, gravity; public MinMaxGradient renk;
+            public bool loop, uyan, d3; public int max;
+            public MinMaxCurve omur, hiz, boy, gravity;
             public ParticleSystemSimulationSpace uzay; public ParticleSystemScalingMode olcek;
         }
-        internal struct YayV { public bool ac; public MinMaxCurve zaman, mesafe; }
-        internal struct SekilV { public bool ac; public ParticleSystemShapeType tur; public float yaricap, aci; public Vector3 olcek; }
+        internal struct YayV { public bool ac; }
+        internal struct SekilV { public bool ac; }
         internal struct DefterV { public bool ac; public int nx, ny, dongu; public float fps; public ParticleSystemAnimationType tur; public ParticleSystemAnimationTimeMode zaman; public MinMaxCurve bas, kare; }
         internal struct BoyV { public bool ac; public MinMaxCurve boy; }
         internal struct RenkV { public bool ac; public MinMaxGradient renk; }
@@ -149,11 +139,10 @@ namespace UnityEngine
 
         internal AnaV ana = new AnaV
         {
-            duration = 5f, loop = true, uyan = true, max = 1000, simHiz = 1f,
-            omur = 5f, hiz = 5f, boy = 1f, renk = Color.white, olcek = ParticleSystemScalingMode.Local
+            loop = true, uyan = true, max = 1000, omur = 5f, hiz = 5f, boy = 1f, olcek = ParticleSystemScalingMode.Local
         };
-        internal YayV yay = new YayV { ac = true, zaman = 10f };
-        internal SekilV sekil = new SekilV { ac = true, tur = ParticleSystemShapeType.Cone, yaricap = 1f, aci = 25f, olcek = Vector3.one };
+        internal YayV yay = new YayV { ac = true };
+        internal SekilV sekil = new SekilV { ac = true };
         internal DefterV defter = new DefterV { nx = 1, ny = 1, dongu = 1, fps = 30f, kare = new MinMaxCurve(1f, AnimationCurve.Linear(0, 0, 1, 1)) };
         internal BoyV boyO = new BoyV { boy = new MinMaxCurve(1f, AnimationCurve.Linear(0, 0, 1, 1)) };
         internal RenkV renkO = new RenkV { renk = Color.white };
@@ -195,8 +184,6 @@ namespace UnityEngine
         public CollisionModule collision { get { Hazirla(); return new CollisionModule(this); } }
 
         public bool isPlaying { get { Hazirla(); return calisiyor; } }
-        public bool isStopped { get { Hazirla(); Ayikla(); return !calisiyor && adet == 0; } }
-        public bool isEmitting => isPlaying;
         public int particleCount { get { Hazirla(); Ayikla(); return adet; } }
 
         public void Play() => Play(true);
@@ -228,19 +215,14 @@ namespace UnityEngine
         {
             readonly ParticleSystem p;
             internal MainModule(ParticleSystem s) { p = s; }
-            public float duration { get => p.ana.duration; set => p.ana.duration = value; }
             public bool loop { get => p.ana.loop; set => p.ana.loop = value; }
             public bool playOnAwake { get => p.ana.uyan; set => p.ana.uyan = value; }
             public int maxParticles { get => p.ana.max; set => p.ana.max = Math.Max(0, value); }
             public MinMaxCurve startLifetime { get => p.ana.omur; set => p.ana.omur = value; }
             public MinMaxCurve startSpeed { get => p.ana.hiz; set => p.ana.hiz = value; }
             public MinMaxCurve startSize { get => p.ana.boy; set => p.ana.boy = value; }
-            public MinMaxCurve startRotation { get => p.ana.aci; set => p.ana.aci = value; }
             public bool startRotation3D { get => p.ana.d3; set => p.ana.d3 = value; }
-            public MinMaxGradient startColor { get => p.ana.renk; set => p.ana.renk = value; }
             public MinMaxCurve gravityModifier { get => p.ana.gravity; set => p.ana.gravity = value; }
-            public float simulationSpeed { get => p.ana.simHiz; set => p.ana.simHiz = value; }
-            public bool useUnscaledTime { get => p.ana.unscaled; set => p.ana.unscaled = value; }
             public ParticleSystemSimulationSpace simulationSpace { get => p.ana.uzay; set => p.ana.uzay = value; }
             public ParticleSystemScalingMode scalingMode { get => p.ana.olcek; set => p.ana.olcek = value; }
         }
@@ -250,8 +232,6 @@ namespace UnityEngine
             readonly ParticleSystem p;
             internal EmissionModule(ParticleSystem s) { p = s; }
             public bool enabled { get => p.yay.ac; set => p.yay.ac = value; }
-            public MinMaxCurve rateOverTime { get => p.yay.zaman; set => p.yay.zaman = value; }
-            public MinMaxCurve rateOverDistance { get => p.yay.mesafe; set => p.yay.mesafe = value; }
         }
 
         public struct ShapeModule
@@ -259,10 +239,6 @@ namespace UnityEngine
             readonly ParticleSystem p;
             internal ShapeModule(ParticleSystem s) { p = s; }
             public bool enabled { get => p.sekil.ac; set => p.sekil.ac = value; }
-            public ParticleSystemShapeType shapeType { get => p.sekil.tur; set => p.sekil.tur = value; }
-            public float radius { get => p.sekil.yaricap; set => p.sekil.yaricap = value; }
-            public float angle { get => p.sekil.aci; set => p.sekil.aci = value; }
-            public Vector3 scale { get => p.sekil.olcek; set => p.sekil.olcek = value; }
         }
 
         public struct TextureSheetAnimationModule

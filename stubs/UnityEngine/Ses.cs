@@ -14,13 +14,13 @@ namespace UnityEngine
         public int samples => (int)Math.Round(uz * frequency);
     }
 
-    /// <summary>Keeps what is set on it; isPlaying follows the clip's length in game time (Time.time), scaled by |pitch|.</summary>
+    /// <summary>Keeps what is set on it; isPlaying follows the clip's length in unscaled time (sound ignores timeScale), scaled by |pitch|.</summary>
     public class AudioSource : Behaviour
     {
         float ses = 1f, ton = 1f, yan, uzay, dop = 1f;
         int onc = 128;
         bool calar;
-        float bas, konum; // bas: Time.time at the last (re)start of the count; konum: clip position then
+        float bas, konum; // bas: Time.unscaledTime at the last (re)start of the count; konum: clip position then
 
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
@@ -33,10 +33,10 @@ namespace UnityEngine
         public float pitch
         {
             get => ton;
-            set { if (calar) { konum = Konum(); bas = Time.time; } ton = Mathf.Clamp(value, -3f, 3f); }
+            set { if (calar) { konum = Konum(); bas = Time.unscaledTime; } ton = Mathf.Clamp(value, -3f, 3f); }
         }
 
-        float Konum() => konum + (Time.time - bas) * Mathf.Abs(ton);
+        float Konum() => konum + (Time.unscaledTime - bas) * Mathf.Abs(ton);
         bool Bitti() => clip == null || (!loop && Konum() >= clip.length);
         void Sustur() { if (calar && (Bitti() || !isActiveAndEnabled)) { calar = false; konum = 0f; } }
 
@@ -50,7 +50,7 @@ namespace UnityEngine
                 float k = Konum(), u = clip.length;
                 return loop && u > 0f ? k % u : k;
             }
-            set { konum = Mathf.Max(0f, value); bas = Time.time; }
+            set { konum = Mathf.Max(0f, value); bas = Time.unscaledTime; }
         }
 
         public void Play()
@@ -59,7 +59,7 @@ namespace UnityEngine
             Sustur();
             if (calar) konum = 0f;
             calar = clip != null;
-            bas = Time.time;
+            bas = Time.unscaledTime;
         }
         public void Stop() { calar = false; konum = 0f; }
         public void Pause()

@@ -22,6 +22,6 @@ public class BaslangicTest
         Assert.Equal(2, secler.Length);
         var kartlar = secler.Select(b => ((RectTransform)b.transform.parent).anchoredPosition.x).ToArray();
         Assert.True(kartlar[0] < 0 && kartlar[1] > 0);
-        Assert.Equal(new Color(.86f, .56f, .12f), secler[0].GetComponent<Image>().color);
+        Assert.Equal(new Color(.86f, .56f, .12f), secler[PlayerPrefs.GetInt("mod", 0)].GetComponent<Image>().color);
     }
 }

@@ -17,11 +17,15 @@ static class Oyuncu
         return k;
     }
 
-    /// <summary>Runs the player until it quits (or the wall-clock limit), returns its log.</summary>
-    public static string Calis(string klasor, string argumanlar, string girdi = null, int sn = 120, string sunucu = null)
+    /// <summary>Runs the player until it quits (or the wall-clock limit), returns its log. A driver, if given, writes the
+    /// input lines while the game runs, reading the log so far. The server address is on this machine (nothing
+    /// listens on port 9 unless the arguments name another).</summary>
+    public static string Calis(string klasor, string argumanlar, string girdi = null, int sn = 120, string sunucu = null,
+        Action<TextWriter, Func<string>> surucu = null)
     {
         string dll = Path.Combine(AppContext.BaseDirectory, "Oynatici.dll");
-        var p = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + argumanlar)
+        var p = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + argumanlar
+            + (argumanlar.Contains("-sunucu") ? "" : " -sunucu " + (sunucu ?? "http://127.0.0.1:9")))
         { RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true, WorkingDirectory = klasor };
         p.Environment["XDG_CONFIG_HOME"] = Path.Combine(klasor, "ayar");
         var log = new StringBuilder();
@@ -30,10 +34,17 @@ static class Oyuncu
         s.ErrorDataReceived += (_, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
         s.BeginOutputReadLine(); s.BeginErrorReadLine();
         if (girdi != null) s.StandardInput.Write(girdi);
+        if (surucu != null)
+            System.Threading.Tasks.Task.Run(() => { try { surucu(s.StandardInput, () => { lock (log) return log.ToString(); }); } catch (Exception) { } });
         if (!s.WaitForExit(sn * 1000)) s.Kill(true);
         s.WaitForExit();
         lock (log) return log.ToString();
     }
+
+    /// <summary>The game's parts built in this process ask the server on this machine, never the default address.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void Kur() => typeof(Baglanti).GetField("sunucu", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+        .SetValue(null, "http://127.0.0.1:9");
 
     /// <summary>The game started in this process, run frame by frame through the stand-in's loop.</summary>
     public static void Kareler(int n) { for (int i = 0; i < n; i++) Motor.Kare(); }
