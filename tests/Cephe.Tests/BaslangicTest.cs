@@ -11,6 +11,7 @@ public class BaslangicTest
     public void OyunModSecimEkraniylaAcilir()
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Oyuncu.Klasor(), "ayar"));
+        Screen.SetResolution(1920, 1080, FullScreenMode.Windowed); // other tests in this process may have set a portrait window
         Motor.Baslat(typeof(Oyun).Assembly);
         Oyuncu.Kareler(3);
         var tuval = GameObject.Find("SecimTuval");
