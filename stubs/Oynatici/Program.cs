@@ -23,7 +23,7 @@ static class Oynatici
     static bool degisti;
     static int rapor = -1; // the frame of the next report of what appeared
     static int bekle; // the frame before which no line is read ("bekle SECONDS")
-    static Dictionary<Text, string> onceYazi;
+    static Dictionary<Text, string> onceYazi = new Dictionary<Text, string>(); // the texts of the last report
     static HashSet<Transform> onceNesne;
 
     static void Main()
@@ -41,7 +41,7 @@ static class Oynatici
         if (rapor >= 0 && Time.frameCount >= rapor) Rapor();
         if (Time.frameCount >= bekle && satirlar.TryDequeue(out var s) && (s = s.Trim()).Length > 0)
         {
-            if (rapor < 0) { onceYazi = Yazilar(); onceNesne = new HashSet<Transform>(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None)); }
+            if (rapor < 0) onceNesne = new HashSet<Transform>(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None));
             rapor = Time.frameCount + 30;
             try { Uygula(s); }
             catch (Exception e) { Debug.LogException(e); }
@@ -76,12 +76,14 @@ static class Oynatici
         return d;
     }
 
-    /// <summary>Prints the texts that showed or changed since the action, and the new objects (each new subtree by its top's name).</summary>
+    /// <summary>Prints the texts that showed or changed since the last report, and the objects new since the action (each new subtree by its top's name).</summary>
     static void Rapor()
     {
         rapor = -1;
-        foreach (var y in Yazilar())
+        var simdi = Yazilar();
+        foreach (var y in simdi)
             if (!onceYazi.TryGetValue(y.Key, out var e) || e != y.Value) Console.WriteLine("ekran: " + y.Value);
+        onceYazi = simdi;
         var yeni = Object.FindObjectsByType<Transform>(FindObjectsSortMode.InstanceID)
             .Where(t => !onceNesne.Contains(t) && (t.parent == null || onceNesne.Contains(t.parent)))
             .GroupBy(t => t.name).Select(g => g.Count() > 1 ? g.Key + " x" + g.Count() : g.Key).ToList();

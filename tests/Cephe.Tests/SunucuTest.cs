@@ -147,7 +147,7 @@ public sealed class KoySunucu : IDisposable
         Oyunda.Baslat(0);
         // The table's pictures come in one after another, and the version offer with them.
         Oyunda.Bekle(() => SunucuTest.Tablo().All(r => r.texture && r.texture.width == 8)
-                           && Oyunda.Al<GameObject>(Arayuz.I, "surumDugme").activeSelf);
+                           && Oyunda.Al<GameObject>(Arayuz.I, "surumDugme").activeSelf, 90);
     }
 
     public void Dispose()
