@@ -12,6 +12,7 @@ public class BaslangicTest
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Oyuncu.Klasor(), "ayar"));
         Screen.SetResolution(1920, 1080, FullScreenMode.Windowed); // other tests in this process may have set a portrait window
+        var once = Oyunda.Kokler();
         Motor.Baslat(typeof(Oyun).Assembly);
         Oyuncu.Kareler(3);
         var tuval = GameObject.Find("SecimTuval");
@@ -24,5 +25,6 @@ public class BaslangicTest
         var kartlar = secler.Select(b => ((RectTransform)b.transform.parent).anchoredPosition.x).ToArray();
         Assert.True(kartlar[0] < 0 && kartlar[1] > 0);
         Assert.Equal(new Color(.86f, .56f, .12f), secler[PlayerPrefs.GetInt("mod", 0)].GetComponent<Image>().color);
+        Oyunda.Bitir(once);
     }
 }

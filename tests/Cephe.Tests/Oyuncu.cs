@@ -43,8 +43,12 @@ static class Oyuncu
 
     /// <summary>The game's parts built in this process ask the server on this machine, never the default address.</summary>
     [System.Runtime.CompilerServices.ModuleInitializer]
-    internal static void Kur() => typeof(Baglanti).GetField("sunucu", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-        .SetValue(null, "http://127.0.0.1:9");
+    internal static void Kur()
+    {
+        typeof(Baglanti).GetField("sunucu", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .SetValue(null, "http://127.0.0.1:9");
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Klasor(), "ayar")); // never the user's PlayerPrefs
+    }
 
     /// <summary>The game started in this process, run frame by frame through the stand-in's loop.</summary>
     public static void Kareler(int n) { for (int i = 0; i < n; i++) Motor.Kare(); }
