@@ -148,8 +148,7 @@ public sealed class KoySunucu : IDisposable
         // The table's pictures come in one after another, and the version offer with them.
         if (!Oyunda.Bekle(() => SunucuTest.Tablo().All(r => r.texture && r.texture.width == 8)
                            && Oyunda.Al<GameObject>(Arayuz.I, "surumDugme").activeSelf, 90))
-            throw new Exception("TANI arayuz " + Object.FindObjectsByType<Arayuz>(FindObjectsSortMode.None).Length + " I " + Arayuz.I.GetInstanceID()
-                + " sunucu " + Baglanti.Sunucu + " log " + sunucu.Log + " oyun " + string.Join("|", Oyunda.log));
+            throw new Exception("tablo resimleri gelmedi; sunucu: " + sunucu.Log + " oyun: " + string.Join("|", Oyunda.log));
     }
 
     public void Dispose()
