@@ -49,11 +49,14 @@ namespace UnityEngine.Networking
             iptal = new CancellationTokenSource();
             if (timeout > 0) iptal.CancelAfter(TimeSpan.FromSeconds(timeout));
             var ct = iptal.Token;
-            gorev = Task.Run(() => Gonder(ct));
+            // Its own thread, as the engine's requests don't share the game's thread pool (IsikHacmi fills it).
+            var ts = new TaskCompletionSource<Yanit>();
+            new Thread(() => ts.SetResult(Gonder(ct))) { IsBackground = true }.Start();
+            gorev = ts.Task;
             return new UnityWebRequestAsyncOperation(this);
         }
 
-        async Task<Yanit> Gonder(CancellationToken ct)
+        Yanit Gonder(CancellationToken ct)
         {
             var y = new Yanit();
             try
@@ -62,9 +65,11 @@ namespace UnityEngine.Networking
                     return Hata(y, "Malformed URL");
                 using var m = new HttpRequestMessage(new HttpMethod(yontem), u);
                 foreach (var b in baslik) m.Headers.TryAddWithoutValidation(b.Key, b.Value);
-                using var r = await istemci.SendAsync(m, HttpCompletionOption.ResponseContentRead, ct);
+                using var r = istemci.Send(m, HttpCompletionOption.ResponseContentRead, ct);
                 y.kod = (long)r.StatusCode;
-                y.veri = await r.Content.ReadAsByteArrayAsync(ct);
+                using var a = new System.IO.MemoryStream();
+                r.Content.ReadAsStream(ct).CopyTo(a);
+                y.veri = a.ToArray();
                 if (y.kod >= 400) { y.sonuc = Result.ProtocolError; y.hata = "HTTP/1.1 " + y.kod + " " + r.ReasonPhrase; }
                 else y.sonuc = Result.Success;
             }

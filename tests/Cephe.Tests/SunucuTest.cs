@@ -32,7 +32,8 @@ sealed class SunucuSureci : IDisposable
     }
 
     public string Adres => "http://127.0.0.1:" + port;
-    public string Log { get { lock (log) return log.ToString(); } }
+    /// <summary>Its lines so far; a request's line is written before its answer, and read a moment later.</summary>
+    public string Log { get { Thread.Sleep(100); lock (log) return log.ToString(); } }
 
     /// <summary>Starts it and waits until it listens.</summary>
     public void Baslat()
@@ -41,9 +42,10 @@ sealed class SunucuSureci : IDisposable
         { RedirectStandardOutput = true, RedirectStandardError = true };
         var hazir = new ManualResetEventSlim();
         p = Process.Start(si);
-        p.OutputDataReceived += (_, e) => { if (e.Data == null) return; lock (log) log.AppendLine(e.Data); if (e.Data.StartsWith("Sunucu ")) hazir.Set(); };
-        p.ErrorDataReceived += (_, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
-        p.BeginOutputReadLine(); p.BeginErrorReadLine();
+        // Read on a thread of its own: the game's light volume fills the thread pool while it is computed.
+        var q = p;
+        new Thread(() => { string l; while ((l = q.StandardOutput.ReadLine()) != null) { lock (log) log.AppendLine(l); if (l.StartsWith("Sunucu ")) hazir.Set(); } }) { IsBackground = true }.Start();
+        new Thread(() => { string l; while ((l = q.StandardError.ReadLine()) != null) lock (log) log.AppendLine(l); }) { IsBackground = true }.Start();
         if (!hazir.Wait(30000)) throw new InvalidOperationException("sunucu açılmadı: " + Log);
     }
 
