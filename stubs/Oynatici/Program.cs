@@ -93,7 +93,6 @@ static class Oynatici
 
     static void Uygula(string s)
     {
-        if (s.Length == 0) return;
         int i = s.IndexOf(' ');
         string bas = i < 0 ? s : s[..i], geri = i < 0 ? "" : s[(i + 1)..].Trim();
         if (bas == "bekle")
