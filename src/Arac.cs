@@ -72,8 +72,8 @@ public class KaraAraci : Birim
             if (en < 7.4f) return Mathf.Min(ist, en < 6.6f ? 0f : 0.8f);
             return Mathf.Min(ist, 3.2f);
         }
-        if (en < 9.2f) return Mathf.Min(ist, 2.5f);
-        return Mathf.Min(0f, ist);
+        if (en < 9.2f) return Mathf.Min(0f, ist);
+        return Mathf.Min(ist, 2.5f);
     }
 
     public float Hiz => canli ? hiz : 0f;

@@ -317,6 +317,7 @@ public class Asker:Birim{
      {if(h!=hedef)gorusT=0;
        hedef=h;gorusuzT=0;}
      else if(!gorus)hedef=null;}
+   if(hedef==null)seri=0;
    gorusuzT=gorus?0:gorusuzT+dt;
   }
 
@@ -446,7 +447,7 @@ public class Asker:Birim{
    else if(tur==Tur.Makineli)
    {if(seri<=0){seri=Random.Range(8,18);Savas.I.SeriSes(Namlu(.82f),seri,false);}
      // Only every other shot in a burst is traced. The burst sound plays once for the whole burst.
-     Atis(uz,.13f,1,seri%2==0);seri--;mermi--;atisT=seri>0?.085f:Random.Range(1,2);}
+     Atis(uz,.13f,1,seri%2==0);seri--;mermi--;atisT=seri>0?.085f:Random.Range(1f,2f);}
    else if(tur==Tur.Bombaci&&uz<32f&&Random.value<.08f&&seri<=0&&poz!=P.Yat)
      {Oyna(H_bomba,.15f);atisT=1.9f;
       // Throw and recovery are timed to the grenade animation. Both are cancelled if the soldier

@@ -108,6 +108,8 @@ public class Bez : MonoBehaviour
     private bool acik;
     private float t;
 
+    void OnDestroy() { etkin.Remove(this); }
+
     // ---- kurulum ----
     class Parca { public Transform t; public Rigidbody r; public Collider c; public CharacterJoint j; }
     readonly List<Parca> p = new List<Parca>();

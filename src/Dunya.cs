@@ -141,10 +141,10 @@ public class Dunya : MonoBehaviour
         IsikKur();
         Arazi();
         Koy();
+        Esya();
         KontrolYaz();
         YolKur();
         Kaldirim();
-        Esya();
         Bitkiler();
         Carpisma();
         // Siperlerin yüksekliğini engeller kurulduktan sonra kendisi bulsun

@@ -236,7 +236,7 @@ public static class Harita
 			}
 		}
 		ham.Clear();
-		for (int c = rh; c >= 0 && ham.Count < 400; c = ata[c]) ham.Add(Orta(c));
+		for (int c = rh; c >= 0 && ham.Count < N; c = ata[c]) ham.Add(Orta(c));
 		ham.Reverse();
 		if (ham.Count == 0) { cikti.Add(b); return false; }
 		// The first point is the exact start rather than its cell centre.

@@ -20,6 +20,8 @@ public class Isaret : MonoBehaviour
 		mt[1].SetColor("_Color", new Color(1.25f, .12f, .08f)); // parlak kırmızı
 	}
 
+	void OnDestroy() { Destroy(m); foreach (var x in mt) Destroy(x); }
+
 	void LateUpdate()
 	{
 		if (Sinema.acik && !Arayuz.reklam) return;

@@ -226,7 +226,9 @@ public class IsikHacmi : MonoBehaviour
                     // This closest-approach test assumes d has unit length. The sphere directions
                     // and their y rotation are unit, so gunesYon must be unit too.
                     float proj = w.x * d.x + w.y * d.y + w.z * d.z;
-                    if (proj < 0) continue;
+                    // A crown listed in several cells counts once, in the cell where the ray passes
+                    // nearest its centre.
+                    if (proj < bas || proj >= System.Math.Min(tMx, tMz)) continue;
                     float q2 = w.sqrMagnitude - proj * proj, r2 = q.r * q.r;
                     if (q2 > r2 || proj > t) continue;
                     float h2 = (float)System.Math.Sqrt(r2 - q2);

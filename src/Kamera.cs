@@ -28,10 +28,10 @@ public class Kamera : MonoBehaviour
         // complete frame of the outgoing shot.
         yield return new WaitForEndOfFrame();
         // The texture is reused and only reallocated when missing or when the screen size changed;
-        // the old one is released first.
+        // the old one is released and destroyed first.
         if (!gRT || gRT.width != Screen.width || gRT.height != Screen.height)
         {
-            if (gRT) gRT.Release();
+            if (gRT) { gRT.Release(); Destroy(gRT); }
             gRT = new RenderTexture(Screen.width, Screen.height, 0, RenderTextureFormat.ARGB32);
         }
         ScreenCapture.CaptureScreenshotIntoRenderTexture(gRT);
@@ -151,7 +151,7 @@ public class Kamera : MonoBehaviour
         // A house collapse never interrupts a running or closing shot and needs 4 s since the last
         // one.
         if (sabit || plan == 4 || AnaOran < 0.745f || Time.time - sonPlan < 4f || plan != 0) return false;
-        float év = m.z - 15f, tx = Mathf.Lerp(Dunya.Yol(év), m.x, -0.12f);
+        float év = m.z - 15f, tx = Mathf.LerpUnclamped(Dunya.Yol(év), m.x, -0.12f);
         pP = Dunya.Yere(tx, év, 7.2f); pB = m + Vector3.up * 0.6f; pV = new Vector3(0f, 0.25f, 0.55f); bV = Vector3.zero; yfP = 39f;
         // Positions are set above, so Baslat is used rather than Plan.
         Baslat(6, 5.4f); return true;

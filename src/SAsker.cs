@@ -297,7 +297,8 @@ public class SAsker : Birim
         }
         else
         {
-            gorus = false;
+            if (seri > 0) Sehir.I.kesilen++;
+            seri = 0; gorus = false;
             if (hedef != null && (!hedef.canli || Time.time - sonGorT > 2.6f)) hedef = null;
             // Leave the position only when no target is left, no burst is running, no reload or
             // pose move is in progress, and the soldier has held the spot for more than 1.2 s.

@@ -402,7 +402,7 @@ public static class SehirDunya
         // The fixed seed makes the city the same on every run. Any extra or removed rn draw moves
         // every later draw and changes the rest of the layout.
         D = d; kok = d.transform; rn = new System.Random(2026);
-        kutular.Clear(); siperler.Clear(); kavsaklar.Clear(); avlular.Clear(); kaynak.Clear(); siperIzgara.Clear();
+        kutular.Clear(); siperler.Clear(); kavsaklar.Clear(); avlular.Clear(); kaynak.Clear(); siperIzgara.Clear(); sonTip = "";
         yKald = new Yuzey(); yAvlu = new Yuzey(); yMeydan = new Yuzey(); yToprak = new Yuzey();
         // With the street tables this gives x -110 to 104 and z -136 to 142. alan is then 219 by
         // 30 by 283 m centred at (-3, 5, 3).
@@ -593,6 +593,7 @@ public static class SehirDunya
         Debug.Log("SEHIR kutu " + kutular.Count + " siper " + siperler.Count + " kavsak " + kavsaklar.Count + " avlu " + avlular.Count);
     }
 
+    static NavMeshDataInstance navOrnek;
     static void NavKur()
     {
         float t0 = Time.realtimeSinceStartup;
@@ -601,7 +602,8 @@ public static class SehirDunya
         ayar.agentRadius = 0.45f; ayar.agentHeight = 1.9f; ayar.agentClimb = 0.35f; ayar.agentSlope = 30f;
         ayar.overrideVoxelSize = true; ayar.voxelSize = .15f; ayar.minRegionArea = 8f;
         var veri = NavMeshBuilder.BuildNavMeshData(ayar, kaynak, new Bounds(alan.center, alan.size + new Vector3(8, 20, 8)), Vector3.zero, Quaternion.identity);
-        NavMesh.AddNavMeshData(veri);
+        NavMesh.RemoveNavMeshData(navOrnek);
+        navOrnek = NavMesh.AddNavMeshData(veri);
         Debug.Log("NAVMESH " + (Time.realtimeSinceStartup - t0).ToString("0.0") + " sn kaynak " + kaynak.Count);
     }
 

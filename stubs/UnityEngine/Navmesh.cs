@@ -68,6 +68,7 @@ namespace UnityEngine.AI
             Nav.Ekle(d);
             return new NavMeshDataInstance { d = d };
         }
+        public static void RemoveNavMeshData(NavMeshDataInstance o) { if (o.d != null) Nav.Cikar(o.d); }
         /// <summary>The nearest point within r on the top of a walkable Box source, outside every not-walkable ModifierBox and inside no other source box.</summary>
         public static bool SamplePosition(Vector3 p, out NavMeshHit h, float r, int alanlar)
         {
@@ -170,6 +171,7 @@ namespace UnityEngine.AI
             public bool yuru;
             public int alan, damga;
             public Bounds sinir;
+            public NavMeshData veri;
         }
 
         const float H = 10f, EPS = 1e-3f;
@@ -192,7 +194,7 @@ namespace UnityEngine.AI
                 {
                     m = t.MultiplyPoint3x4(Vector3.zero), ex = ax.normalized, ey = ay.normalized, ez = az.normalized,
                     yb = Mutlak(new Vector3(s.size.x * ax.magnitude, s.size.y * ay.magnitude, s.size.z * az.magnitude)) * 0.5f,
-                    yuru = s.shape == NavMeshBuildSourceShape.Box, alan = s.area & 31, sinir = d.sinir
+                    yuru = s.shape == NavMeshBuildSourceShape.Box, alan = s.area & 31, sinir = d.sinir, veri = d
                 };
                 if (k.ey.y < 0f) k.ey = -k.ey;
                 var e = Mutlak(k.ex * k.yb.x) + Mutlak(k.ey * k.yb.y) + Mutlak(k.ez * k.yb.z);
@@ -208,6 +210,12 @@ namespace UnityEngine.AI
                         l.Add(k);
                     }
             }
+        }
+
+        internal static void Cikar(NavMeshData d)
+        {
+            buyuk.RemoveAll(k => k.veri == d);
+            foreach (var l in izgara.Values) l.RemoveAll(k => k.veri == d);
         }
 
         static readonly List<Kutu> yakin = new List<Kutu>(), engel = new List<Kutu>();

@@ -366,6 +366,107 @@ public class KoyTest
         Assert.True(Harita.Atis(new Vector3(a.x, 1, a.y), new Vector3(b.x, 1, b.y), 2.5f, null, null));
     }
 
+    static object Cagir(object o, string ad, params object[] a) =>
+        o.GetType().GetMethod(ad, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, a);
+    static void Ata(object o, string ad, object v) =>
+        o.GetType().GetField(ad, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, v);
+
+    /// <summary>
+    /// Traffic: with a vehicle ahead and both side lanes taken, a tank keeps creeping at 2.5 until the gap is under 9.2,
+    /// then stops; backing up is kept.
+    /// </summary>
+    [Fact]
+    public void AracOnundekiAracaYaklasipDurur()
+    {
+        using var kur = new Kurgu();
+        var s = kur.Savas_();
+        KaraAraci Arac(float x, float z)
+        {
+            var a = kur.Ekle<KaraAraci>();
+            a.takim = 0; a.canli = true;
+            a.transform.position = new Vector3(Dunya.Yol(z) + x, 0, z);
+            s.araclar.Add(a);
+            return a;
+        }
+        var ben = Arac(0, 0);
+        Ata(ben, "x", Dunya.Yol(0));
+        var on = Arac(0, 12);
+        Arac(-4.15f, 12); Arac(4.15f, 12);
+        Assert.Equal(2.5f, (float)Cagir(ben, "Engel", 6f));
+        on.transform.position = new Vector3(Dunya.Yol(5), 0, 5);
+        Assert.Equal(0f, (float)Cagir(ben, "Engel", 6f));
+        Assert.Equal(-3f, (float)Cagir(ben, "Engel", -3f));
+    }
+
+    /// <summary>A soldier whose target falls mid-burst drops the burst, so he can reload and duck again.</summary>
+    [Fact]
+    public void AskerHedefDusunceSeriyiBirakir()
+    {
+        using var kur = new Kurgu();
+        kur.Savas_();
+        kur.Ekle<Dunya>();
+        Harita.Kur();
+        var a = Asker.Al(0, Tur.Makineli, new Vector3(Dunya.Yol(-20), 0, -20), "");
+        var dus = Asker.Al(1, Tur.Piyade, new Vector3(Dunya.Yol(-10), 0, -10), "");
+        dus.canli = false;
+        Ata(a, "hedef", dus); Ata(a, "seri", 5);
+        Cagir(a, "HedefKare", .1f);
+        Assert.Equal(0, (int)a.GetType().GetField("seri", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(a));
+    }
+
+    /// <summary>
+    /// Ragdolls: at most Bez.enCok bodies fall at once; a body whose soldier is destroyed while it settles frees its
+    /// place.
+    /// </summary>
+    [Fact]
+    public void BezSiniriYokEdileniSaymaz()
+    {
+        using var kur = new Kurgu();
+        int enCok = Bez.enCok;
+        GameObject Beden()
+        {
+            var g = new GameObject("dusman");
+            var an = g.AddComponent<Animator>();
+            Transform Kemik(string ad, Transform ust) { var t = new GameObject(ad).transform; t.SetParent(ust); t.localPosition = Vector3.up * .3f; return t; }
+            var kalca = Kemik("pelvis", g.transform);
+            var sirt = Kemik("spine_02", Kemik("spine_01", kalca));
+            Kemik("Head", Kemik("neck_01", sirt));
+            foreach (var y in new[] { "_l", "_r" })
+            {
+                Kemik("hand" + y, Kemik("lowerarm" + y, Kemik("upperarm" + y, sirt)));
+                Kemik("foot" + y, Kemik("calf" + y, Kemik("thigh" + y, kalca)));
+            }
+            return g;
+        }
+        bool Ac(GameObject g) => Bez.Ac(g.transform, g.GetComponent<Animator>(), g.transform.Find("pelvis"), null, Vector3.zero, Vector3.up, true);
+        try
+        {
+            Bez.enCok = 1;
+            var a = Beden();
+            Assert.True(Ac(a));
+            var b = Beden();
+            Assert.False(Ac(b));
+            Object.DestroyImmediate(a);
+            Assert.True(Ac(b));
+            Bez.Kapat(b.transform, null, null);
+        }
+        finally { Bez.enCok = enCok; }
+    }
+
+    /// <summary>The curb leaves a gap where a low obstacle stands on its line.</summary>
+    [Fact]
+    public void KaldirimEngeldeBoslukBirakir()
+    {
+        using var kur = new Kurgu();
+        var d = kur.Ekle<Dunya>();
+        float z = 20, x = Dunya.Yol(z) + Dunya.Genislik(z) + 1.4f - 1.35f + .4f;
+        d.engeller.Add(new Dunya.Engel { m = new Vector2(x, z), u = new Vector2(1, 0), a = 1, b = 1, h = 1 });
+        Cagir(d, "Kaldirim");
+        var vs = d.transform.Find("Kaldirim").GetComponent<MeshFilter>().sharedMesh.vertices;
+        Assert.Contains(vs, v => Mathf.Abs(v.x - x) < 1 && Mathf.Abs(v.z - z - 4) < 1);
+        Assert.DoesNotContain(vs, v => Mathf.Abs(v.x - x) < .9f && Mathf.Abs(v.z - z - .4f) < .7f);
+    }
+
     /// <summary>
     /// The light volume: Baslat returns at once and the theme is computed in the background; a cell beside a dark house
     /// gets less sky than one in the open; the next frame uploads the three textures on the main thread.
@@ -381,8 +482,13 @@ public class KoyTest
         var sh = new float[27];
         sh[0] = sh[1] = sh[2] = .3f;
         var t = new IsikHacmi.Tema { gunesYon = Vector3.up, gunes = Vector3.zero, sh = sh };
+        // A crown of radius 6, half see-through, spans several 4 m cells; a ray through its middle loses 0.6 of the half once.
+        ih.taclar.Add(new IsikHacmi.Tac { m = new Vector3(-30, Dunya.H(-30, 60) + 12, 60), r = 6, gec = .5f });
         ih.Baslat((x, z) => Vector3.one * .2f, new[] { t });
         Assert.False(t.hazir);
+        var isin = new object[] { ih.taclar[0].m - Vector3.right * 20, Vector3.right, 40f, null, null, null, null };
+        Assert.Equal(0, (int)Cagir(ih, "Isin", isin));
+        Assert.Equal(.7f, (float)isin[6], 3);
         var sure = System.Diagnostics.Stopwatch.StartNew();
         while (!t.hazir && sure.Elapsed.TotalSeconds < 120) System.Threading.Thread.Sleep(100);
         Assert.True(t.hazir);

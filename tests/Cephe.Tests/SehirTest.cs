@@ -355,6 +355,29 @@ public class SehirTest : IClassFixture<SehirTest.Kurulu>
         finally { Sehir.TABAN = taban; Sehir.I = k.s; }
     }
 
+    /// <summary>A soldier whose target falls mid-burst drops the burst at his next look round, so he can reload,
+    /// duck or move again.</summary>
+    [Fact]
+    public void AskerHedefDusunceSeriyiBirakir()
+    {
+        try
+        {
+            var s = YeniSehir();
+            s.Basla();
+            var a = Asker(s, 0, SehirDunya.us[0]);
+            var dus = Asker(s, 1, SehirDunya.us[0] + Vector3.forward * 3f);
+            void Ata(string ad, object v) => typeof(SAsker).GetField(ad, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(a, v);
+            Ata("hedef", dus); Ata("gorus", true); Ata("seri", 5);
+            dus.canli = false;
+            int kesilen = s.kesilen;
+            Cagir(a, "Algila");
+            Assert.Null(Alan<Birim>(a, "hedef"));
+            Assert.Equal(0, Alan<int>(a, "seri"));
+            Assert.Equal(kesilen + 1, s.kesilen);
+        }
+        finally { Sehir.I = k.s; }
+    }
+
     [Fact]
     public void OyuncuHasarlaOlmezYalnizOlumSinamasindaOlur()
     {
