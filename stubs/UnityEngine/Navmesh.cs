@@ -170,7 +170,6 @@ namespace UnityEngine.AI
             public Vector3 m, ex, ey, ez, yb, amin, amax;
             public bool yuru;
             public int alan, damga;
-            public Bounds sinir;
             public NavMeshData veri;
         }
 
@@ -194,7 +193,7 @@ namespace UnityEngine.AI
                 {
                     m = t.MultiplyPoint3x4(Vector3.zero), ex = ax.normalized, ey = ay.normalized, ez = az.normalized,
                     yb = Mutlak(new Vector3(s.size.x * ax.magnitude, s.size.y * ay.magnitude, s.size.z * az.magnitude)) * 0.5f,
-                    yuru = s.shape == NavMeshBuildSourceShape.Box, alan = s.area & 31, sinir = d.sinir, veri = d
+                    yuru = s.shape == NavMeshBuildSourceShape.Box, alan = s.area & 31, veri = d
                 };
                 if (k.ey.y < 0f) k.ey = -k.ey;
                 var e = Mutlak(k.ex * k.yb.x) + Mutlak(k.ey * k.yb.y) + Mutlak(k.ez * k.yb.z);
@@ -256,7 +255,7 @@ namespace UnityEngine.AI
         {
             q = Nokta(u, v);
             if (Math.Abs(u) > zW.yb.x + EPS || Math.Abs(v) > zW.yb.z + EPS) return false;
-            var s = zW.sinir; var mn = s.min; var mx = s.max;
+            var s = zW.veri.sinir; var mn = s.min; var mx = s.max;
             if (q.x < mn.x - EPS || q.x > mx.x + EPS || q.y < mn.y - EPS || q.y > mx.y + EPS || q.z < mn.z - EPS || q.z > mx.z + EPS) return false;
             foreach (var b in engel) if (Icinde(b, q)) return false;
             return true;

@@ -459,7 +459,7 @@ public class KoyTest
     {
         using var kur = new Kurgu();
         var d = kur.Ekle<Dunya>();
-        float z = 20, x = Dunya.Yol(z) + Dunya.Genislik(z) + 1.4f - 1.35f + .4f;
+        float z = 20, x = (float)Cagir(d, "CepheX", z, 1) - 1.35f + .4f;
         d.engeller.Add(new Dunya.Engel { m = new Vector2(x, z), u = new Vector2(1, 0), a = 1, b = 1, h = 1 });
         Cagir(d, "Kaldirim");
         var vs = d.transform.Find("Kaldirim").GetComponent<MeshFilter>().sharedMesh.vertices;
