@@ -1,176 +1,173 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public class SBeden
 {
 	public static Mesh SilahMesh(Tur t)
 	{
-        SBeden.Yukle();
-		Dictionary<string, Mesh> dictionary = SBeden.silahMesh;
-        string text;
-        switch (t)
+		Yukle();
+		string ad;
+		switch (t)
 		{
 		case Tur.Keskin:
-            text = "keskin";
-            break;
+			ad = "keskin";
+			break;
 		case Tur.Makineli:
-            text = "makineli";
-            break;
+			ad = "makineli";
+			break;
 		// Any other Tur uses the rifle mesh.
 		default:
-            text = "tufek";
-            break;
+			ad = "tufek";
+			break;
 		}
-		return dictionary[text];
+		return silahMesh[ad];
 	}
 
 	private static void Yukle()
 	{
 		// kaynak doubles as the loaded flag; shared assets load only on the first call.
-		if (SBeden.kaynak)
+		if (kaynak)
 		{
 			return;
 		}
-        SBeden.kaynak = Resources.Load<GameObject>("Model/asker");
-        SBeden.kontrol = Resources.Load<RuntimeAnimatorController>("Model/AskerAnim");
-		foreach (string text in new string[]
+		kaynak = Resources.Load<GameObject>("Model/asker");
+		kontrol = Resources.Load<RuntimeAnimatorController>("Model/AskerAnim");
+		foreach (string ad in new string[]
 		{
 			"tufek",
 			"makineli",
 			"keskin"
 		})
 		{
-            SBeden.silahMesh[text] = Resources.Load<GameObject>("Model/silah_" + text).GetComponentInChildren<MeshFilter>().sharedMesh;
+			silahMesh[ad] = Resources.Load<GameObject>("Model/silah_" + ad).GetComponentInChildren<MeshFilter>().sharedMesh;
 		}
 	}
 
 	public static SBeden Kur(Transform kok, int takim, bool lodlu)
 	{
-		SBeden.Yukle();
-		SBeden sbeden = new SBeden();
+		Yukle();
+		SBeden b = new SBeden();
 		// The look index cycles with creation order: soldiers 0, 1 and 2 get looks 0, 1 and 2, and
 		// the fourth soldier gets look 0 again.
-		int num = SBeden.sayac++ % 3;
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(SBeden.kaynak, kok);
-		gameObject.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
-		sbeden.model = gameObject.transform;
-		sbeden.an = gameObject.GetComponent<Animator>();
-		if (!sbeden.an)
+		int govde = sayac++ % 3;
+		GameObject go = Object.Instantiate(kaynak, kok);
+		go.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
+		b.model = go.transform;
+		b.an = go.GetComponent<Animator>();
+		if (!b.an)
 		{
-			sbeden.an = gameObject.AddComponent<Animator>();
+			b.an = go.AddComponent<Animator>();
 		}
-		sbeden.an.runtimeAnimatorController = SBeden.kontrol;
-		sbeden.an.applyRootMotion = false;
-		sbeden.an.cullingMode = (lodlu ? AnimatorCullingMode.CullUpdateTransforms : AnimatorCullingMode.AlwaysAnimate);
-		Material sharedMaterial = Birim.AskerMalz(takim, num, 0);
-		SkinnedMeshRenderer skinnedMeshRenderer = null;
-		SkinnedMeshRenderer skinnedMeshRenderer2 = null;
-		SkinnedMeshRenderer skinnedMeshRenderer3 = null;
-		string str = "asker" + num.ToString();
-		foreach (SkinnedMeshRenderer skinnedMeshRenderer4 in gameObject.GetComponentsInChildren<SkinnedMeshRenderer>(true))
+		b.an.runtimeAnimatorController = kontrol;
+		b.an.applyRootMotion = false;
+		b.an.cullingMode = lodlu ? AnimatorCullingMode.CullUpdateTransforms : AnimatorCullingMode.AlwaysAnimate;
+		Material malz = Birim.AskerMalz(takim, govde, 0);
+		SkinnedMeshRenderer lod0 = null;
+		SkinnedMeshRenderer lod1 = null;
+		SkinnedMeshRenderer lod2 = null;
+		string ad = "asker" + govde;
+		foreach (SkinnedMeshRenderer r in go.GetComponentsInChildren<SkinnedMeshRenderer>(true))
 		{
-			if (skinnedMeshRenderer4.name == str)
+			if (r.name == ad)
 			{
-				skinnedMeshRenderer = skinnedMeshRenderer4;
+				lod0 = r;
 			}
-			else if (skinnedMeshRenderer4.name == str + "_lod1")
+			else if (r.name == ad + "_lod1")
 			{
-				skinnedMeshRenderer2 = skinnedMeshRenderer4;
+				lod1 = r;
 			}
-			else if (skinnedMeshRenderer4.name == str + "_lod2")
+			else if (r.name == ad + "_lod2")
 			{
-				skinnedMeshRenderer3 = skinnedMeshRenderer4;
+				lod2 = r;
 			}
 			else
 			{
 				// Renderers of the other looks are destroyed along with their GameObjects, so only
 				// the chosen look remains. The continue skips the material and bounds setup below.
-				UnityEngine.Object.DestroyImmediate(skinnedMeshRenderer4.gameObject);
+				Object.DestroyImmediate(r.gameObject);
 				continue;
 			}
-			skinnedMeshRenderer4.sharedMaterial = sharedMaterial;
-			skinnedMeshRenderer4.updateWhenOffscreen = false;
+			r.sharedMaterial = malz;
+			r.updateWhenOffscreen = false;
 			// Bounds are fixed because updateWhenOffscreen is off, so culling always uses this box
 			// instead of the animated pose.
-			skinnedMeshRenderer4.localBounds = new Bounds(new Vector3(0f, 0f, 1f), new Vector3(2.6f, 2.6f, 2.8f));
-			skinnedMeshRenderer4.quality = SkinQuality.Bone4;
-			skinnedMeshRenderer4.skinnedMotionVectors = false;
+			r.localBounds = new Bounds(new Vector3(0f, 0f, 1f), new Vector3(2.6f, 2.6f, 2.8f));
+			r.quality = SkinQuality.Bone4;
+			r.skinnedMotionVectors = false;
 		}
-		foreach (Transform transform in gameObject.GetComponentsInChildren<Transform>(true))
+		foreach (Transform t in go.GetComponentsInChildren<Transform>(true))
 		{
-			if (transform.name == "silah")
+			if (t.name == "silah")
 			{
-				sbeden.kemik = transform;
+				b.kemik = t;
 			}
-			else if (transform.name == "silah_hazir")
+			else if (t.name == "silah_hazir")
 			{
-				sbeden.kemikHazir = transform;
+				b.kemikHazir = t;
 			}
-			else if (transform.name == "pelvis")
+			else if (t.name == "pelvis")
 			{
-				sbeden.kalca = transform;
+				b.kalca = t;
 			}
-			else if (transform.name == "spine_02")
+			else if (t.name == "spine_02")
 			{
-				sbeden.bel1 = transform;
+				b.bel1 = t;
 			}
-			else if (transform.name == "spine_03")
+			else if (t.name == "spine_03")
 			{
-				sbeden.bel2 = transform;
+				b.bel2 = t;
 			}
 		}
-		sbeden.silahT = new GameObject("silahMesh").transform;
-		sbeden.silahT.SetParent(sbeden.kemik, false);
-		sbeden.silahMF = sbeden.silahT.gameObject.AddComponent<MeshFilter>();
-		sbeden.silahR = sbeden.silahT.gameObject.AddComponent<MeshRenderer>();
-		sbeden.silahR.sharedMaterial = Birim.SilahMalz();
+		b.silahT = new GameObject("silahMesh").transform;
+		b.silahT.SetParent(b.kemik, false);
+		b.silahMF = b.silahT.gameObject.AddComponent<MeshFilter>();
+		b.silahR = b.silahT.gameObject.AddComponent<MeshRenderer>();
+		b.silahR.sharedMaterial = Birim.SilahMalz();
 		// The order is base, lod1, lod2. An entry stays null when no child has that name.
-		sbeden.kaplama = new Renderer[]
+		b.kaplama = new Renderer[]
 		{
-			skinnedMeshRenderer,
-			skinnedMeshRenderer2,
-			skinnedMeshRenderer3
+			lod0,
+			lod1,
+			lod2
 		};
 		if (lodlu)
 		{
 			// The LODGroup goes on kok, not on the model. silahR is listed at every level, so the
 			// weapon shows with any body LOD and is culled only below 0.003 screen height.
-			LODGroup lodgroup = kok.gameObject.AddComponent<LODGroup>();
-			lodgroup.SetLODs(new LOD[]
+			LODGroup grup = kok.gameObject.AddComponent<LODGroup>();
+			grup.SetLODs(new LOD[]
 			{
 				new LOD(0.055f, new Renderer[]
 				{
-					skinnedMeshRenderer,
-					sbeden.silahR
+					lod0,
+					b.silahR
 				}),
 				new LOD(0.022f, new Renderer[]
 				{
-					skinnedMeshRenderer2,
-					sbeden.silahR
+					lod1,
+					b.silahR
 				}),
 				new LOD(0.003f, new Renderer[]
 				{
-					skinnedMeshRenderer3,
-					sbeden.silahR
+					lod2,
+					b.silahR
 				})
 			});
-			lodgroup.size = 2f;
-			lodgroup.localReferencePoint = new Vector3(0f, 1f, 0f);
+			grup.size = 2f;
+			grup.localReferencePoint = new Vector3(0f, 1f, 0f);
 		}
 		else
 		{
-			if (skinnedMeshRenderer2)
+			if (lod1)
 			{
-				skinnedMeshRenderer2.gameObject.SetActive(false);
+				lod1.gameObject.SetActive(false);
 			}
-			if (skinnedMeshRenderer3)
+			if (lod2)
 			{
-				skinnedMeshRenderer3.gameObject.SetActive(false);
+				lod2.gameObject.SetActive(false);
 			}
 		}
-		return sbeden;
+		return b;
 	}
 
 	public Animator an;
