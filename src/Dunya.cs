@@ -1078,9 +1078,9 @@ public class Dunya : MonoBehaviour
 
     bool Cakis2(float x, float z)
     {
-        foreach (var q in engeller)
+        foreach (var e in engeller)
         {
-            var e = q; if (e.h > 2.5f) continue;
+            if (e.h > 2.5f) continue;
             var d = new Vector2(x - e.m.x, z - e.m.y);
             if (Mathf.Abs(d.x * e.u.x + d.y * e.u.y) < e.a + .2f && Mathf.Abs(-d.x * e.u.y + d.y * e.u.x) < e.b + .2f) return true;
         }
@@ -1171,15 +1171,15 @@ public class Dunya : MonoBehaviour
         foreach (float bz in new[] { -26f, 2f, 27f, -66f, 67f })
             for (int k = -1; k <= 1; k += 2)
             {
-                var g = Yol(bz) + k * 2.3f;
-                var d = bz + k * 1.3f;
+                var x = Yol(bz) + k * 2.3f;
+                var z = bz + k * 1.3f;
                 for (int i = 0; i < 2; i++)
-                    Koy("ph_bariyer", g + (i - .5f) * 1.72f, d + R(-.15f, .15f), R(-8, 8), 1.12f, .02f);
-                EngelEkle(g, d, 0, 1.7f, .4f, .9f);
+                    Koy("ph_bariyer", x + (i - .5f) * 1.72f, z + R(-.15f, .15f), R(-8, 8), 1.12f, .02f);
+                EngelEkle(x, z, 0, 1.7f, .4f, .9f);
                 for (int i = -1; i <= 1; i += 2)
                 {
-                    SiperEkle(g + i * .8f, d - .95f, 1, false);
-                    SiperEkle(g + i * .8f, d + .95f, -1, false);
+                    SiperEkle(x + i * .8f, z - .95f, 1, false);
+                    SiperEkle(x + i * .8f, z + .95f, -1, false);
                 }
             }
 
@@ -1190,11 +1190,11 @@ public class Dunya : MonoBehaviour
             new[]{-5.2f, 57f},
             new[]{ 5.2f, -60f} })
         {
-            float g = p[0] + Yol(p[1]);
-            Koy("moloz_b", g, p[1], R(0, 360), 1, .06f);
-            EngelEkle(g, p[1], 0, 1.0f, 1.0f, .7f);
-            SiperEkle(g, p[1] - 1.5f, 1, false);
-            SiperEkle(g, p[1] + 1.5f, -1, false);
+            float x = p[0] + Yol(p[1]);
+            Koy("moloz_b", x, p[1], R(0, 360), 1, .06f);
+            EngelEkle(x, p[1], 0, 1.0f, 1.0f, .7f);
+            SiperEkle(x, p[1] - 1.5f, 1, false);
+            SiperEkle(x, p[1] + 1.5f, -1, false);
         }
     }
 
@@ -1206,9 +1206,8 @@ public class Dunya : MonoBehaviour
     /// </summary>
     public bool Cakis(float x, float z, float r)
     {
-        foreach (var q in engeller)
+        foreach (var e in engeller)
         {
-            var e = q;
             var d = new Vector2(x - e.m.x, z - e.m.y);
             float u = Mathf.Abs(d.x * e.u.x + d.y * e.u.y), v = Mathf.Abs(-d.x * e.u.y + d.y * e.u.x);
             if (u < e.a + r && v < e.b + r) return true;
@@ -1600,8 +1599,8 @@ public class Dunya : MonoBehaviour
         var m = Malz("ot");
         otMesh = new Mesh[OTT];
         otMalz = new Material[OTT];
-        otKademe = new Mesh[4, 3];
-        for (int i = 0; i < 4; i++)
+        otKademe = new Mesh[Ot.TUR, 3];
+        for (int i = 0; i < Ot.TUR; i++)
         {
             for (int k = 0; k < 3; k++) otKademe[i, k] = Ot.Kume(i, k);
             // otMesh holds level 0 for grass, but drawing takes grass meshes from otKademe.
@@ -1624,9 +1623,9 @@ public class Dunya : MonoBehaviour
             {
                 var kumler = new List<Matrix4x4>[OTT];
                 for (int i = 0; i < OTT; i++) kumler[i] = new List<Matrix4x4>();
-                int yol = 665;
+                int deneme = 665;
                 // 665 grass tries per cell.
-                for (int k = 0; k < yol; k++)
+                for (int k = 0; k < deneme; k++)
                 {
                     float x = hx + R(0, 16), z = hz + R(0, 16);
                     var c = kontrol.GetPixelBilinear((x-ALAN0.x) / ALANB.x, (z-ALAN0.y) / ALANB.y);
@@ -1639,16 +1638,16 @@ public class Dunya : MonoBehaviour
                     if (Cakis(x, z, .05f)) continue;
                     float rutube = Mathf.PerlinNoise(x * .04f + 60, z * .04f);
                     // 42% become type 3. Otherwise a broad noise field picks 2 or 0, or 1 or 0.
-                    int ot_ = rn.NextDouble() < .42 ? 3 : rutube > .52f ? (rn.NextDouble() < .7 ? 2 : 0) : (rn.NextDouble() < .6 ? 1 : 0);
+                    int tur = rn.NextDouble() < .42 ? 3 : rutube > .52f ? (rn.NextDouble() < .7 ? 2 : 0) : (rn.NextDouble() < .6 ? 1 : 0);
                     float olc = R(0.7f, 1.35f) * (0.65f + 0.6f * perlin);
                     if (c.r < .4f) olc *= .75f;
                     // Yüzeye hizalanıyor
-                    kumler[ot_].Add(Matrix4x4.TRS(Yere(x, z), Quaternion.FromToRotation(Vector3.up, N(x, z))
+                    kumler[tur].Add(Matrix4x4.TRS(Yere(x, z), Quaternion.FromToRotation(Vector3.up, N(x, z))
                         * Quaternion.Euler(0, R(0, 360), 0), Vector3.one * olc));
                 }
 
-                yol = 140;
-                for (int k = 0; k < yol; k++)
+                deneme = 140;
+                for (int k = 0; k < deneme; k++)
                 {
                     float x = hx + R(0, 16), z = hz + R(0, 16);
                     var c = kontrol.GetPixelBilinear((x - ALAN0.x) / ALANB.x, (z - ALAN0.y) / ALANB.y);
