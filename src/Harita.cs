@@ -61,8 +61,7 @@ public static class Harita
 	public static void Kare() { if (kirliT > 0f && Time.time > kirliT) Kur(); }
 	static void Boya(Dunya.Engel e, float r, byte v)
 	{
-		float kapRaw = Mathf.Sqrt(e.a * e.a + e.b * e.b);
-		float kap = kapRaw + r + C;
+		float kap = Mathf.Sqrt(e.a * e.a + e.b * e.b) + r + C;
 		int i0 = Mathf.Max(0, Mathf.FloorToInt((e.m.x - kap - X0) / C)),
 			i1 = Mathf.Min(GX - 1, Mathf.FloorToInt((e.m.x + kap - X0) / C)),
 			j0 = Mathf.Max(0, Mathf.FloorToInt((e.m.y - kap - Z0) / C)),
@@ -207,14 +206,14 @@ public static class Harita
 		Koy(s, Tahmin(s, end));
 		// rh tracks the expanded cell closest to the goal, so a failed or capped search still
 		// yields a partial path.
-		int patlama = 0, rh = s; float bestH = Tahmin(s, end); bool yan = false;
+		int patlama = 0, rh = s; float bestH = Tahmin(s, end); bool vardi = false;
 		while (yn > 0 && patlama < 9000)
 		{
 			int c = Al();
 			// Duplicate heap entries for cells already closed in this search are skipped.
 			if (kapali[c] && damga[c] == damgaNo) continue; // eski kupasiz giris bu dalga icin cop
 			kapali[c] = true; patlama++;
-			if (c == end) { yan = true; rh = c; break; }
+			if (c == end) { vardi = true; rh = c; break; }
 			float h = Tahmin(c, end); if (h < bestH) { bestH = h; rh = c; }
 			int cx = c % GX, cz = c / GX;
 			for (int t = 0; t < 8; t++)
@@ -242,7 +241,7 @@ public static class Harita
 		// The first point is the exact start rather than its cell centre.
 		ham[0] = a;
 		// b replaces the last cell centre only when the goal was reached and b itself is open.
-		if (yan) ham[ham.Count - 1] = Acik(b.x, b.y) ? b : ham[ham.Count - 1];
+		if (vardi) ham[ham.Count - 1] = Acik(b.x, b.y) ? b : ham[ham.Count - 1];
 		int sira = 0;
 		while (sira < ham.Count - 1)
 		{
@@ -252,7 +251,7 @@ public static class Harita
 			if (cikti.Count > 40) break;
 		}
 		if (cikti.Count == 0) cikti.Add(b);
-		return yan;
+		return vardi;
 	}
 	static bool AracsizDuz(Vector2 a, Vector2 b)
 	{
