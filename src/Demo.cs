@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 // TikTok bağlantısı olmadan oynamak için test verisi.
@@ -14,7 +13,7 @@ public static class Demo
 
     public static void Kare(float dt)
     {
-            t -= dt * hizli;
+        t -= dt * hizli;
         if (t > 0) return;
         t = UnityEngine.Random.Range(3.2f, 6.5f);
         string ad = AD[UnityEngine.Random.Range(0, AD.Length)];

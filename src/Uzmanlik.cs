@@ -1,5 +1,3 @@
-using UnityEngine;
-
 public enum Etki { Piyade, Bombaci, Makineli, Keskin, Roketci, Topcu, Zirhli, Helikopter, Tank, HavaSaldirisi }
 
 public static class OyunAdi
