@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Audio;
 
 /// <summary>
 /// Tum oyun sesleri. Klipler Resources/Ses/<ad>1..4 altindan yuklenir, uzak varyant <ad>_u1..4.
@@ -84,7 +83,7 @@ public class Ses : MonoBehaviour
     {
         if (!klip.TryGetValue(ad, out var liste))
         {
-            var l = new System.Collections.Generic.List<AudioClip>();
+            var l = new List<AudioClip>();
             // Missing numbers are skipped, and an empty result is cached too, so Resources is
             // searched only once per name.
             for (int i = 1; i <= 4; i++) { var c = Resources.Load<AudioClip>("Ses/" + ad + i); if (c) l.Add(c); }
@@ -196,32 +195,32 @@ public class Ses : MonoBehaviour
         var c = ac ? ac : I.Klip(ad, sec);
         if (!c) return;
         var hatlar = I.hat[(int)ti.hat];
-        Kanal sec2 = null;
+        Kanal secilen = null;
         // A free channel is preferred. Otherwise the lowest-importance, then oldest, channel that
         // is no more important than this sound and has played at least 0.12 s is taken; if none
         // qualifies the sound is dropped.
-        foreach (var h in hatlar) if (!h.s.isPlaying) { sec2 = h; break; }
-        if (sec2 == null)
+        foreach (var h in hatlar) if (!h.s.isPlaying) { secilen = h; break; }
+        if (secilen == null)
             foreach (var h in hatlar)
                 if (h.onem <= onem && s - h.t0 >= 0.12f)
-                    if (sec2 == null || h.onem < sec2.onem || (h.onem == sec2.onem && h.t0 < sec2.t0)) sec2 = h;
-        if (sec2 == null) return;
-        if (Sinema.acik) Sinema.SesYaz(c.name, ti.guc * guc * 1.55f / (1 + Mathf.Pow(uz / 30f, 1.25f)), ton, (v.x * 2 - 1));
+                    if (secilen == null || h.onem < secilen.onem || (h.onem == secilen.onem && h.t0 < secilen.t0)) secilen = h;
+        if (secilen == null) return;
+        if (Sinema.acik) Sinema.SesYaz(c.name, ti.guc * guc * 1.55f / (1 + Mathf.Pow(uz / 30f, 1.25f)), ton, v.x * 2 - 1);
         // The timestamp is stored only when the sound actually plays, so dropped sounds don't
         // restart the interval.
         I.son[ad] = s;
         // Distance gain: 1.55 at 0 units, 0.775 at 30 and about 0.44 at 60; taban is clamped to 1.
         float mesafe = 1.55f / (1 + Mathf.Pow(uz / 30f, 1.25f));
-        sec2.taban = Mathf.Clamp01(ti.guc * guc * mesafe * (arkaPlan ? 0.85f : 1));
-        sec2.onem = onem; sec2.t0 = s;
-        sec2.s.Stop(); sec2.s.clip = c;
-        sec2.s.pitch = ton;
-        sec2.s.panStereo = Mathf.Clamp((v.x - 0.5f) * (v.z > 0 ? 1.35f : -1.35f), -0.72f, 0.72f);
+        secilen.taban = Mathf.Clamp01(ti.guc * guc * mesafe * (arkaPlan ? 0.85f : 1));
+        secilen.onem = onem; secilen.t0 = s;
+        secilen.s.Stop(); secilen.s.clip = c;
+        secilen.s.pitch = ton;
+        secilen.s.panStereo = Mathf.Clamp((v.x - 0.5f) * (v.z > 0 ? 1.35f : -1.35f), -0.72f, 0.72f);
         // Only lane duck is applied here; event and speech ducking come in on the next Update.
-        sec2.s.volume = sec2.taban * (1 - I.duck * DUCK[(int)ti.hat]);
-        sec2.s.Play();
+        secilen.s.volume = secilen.taban * (1 - I.duck * DUCK[(int)ti.hat]);
+        secilen.s.Play();
         // Explosions and cannon push the duck target up in proportion to their own loudness.
-        if (ti.hat == Hat.Patlama || ti.hat == Hat.Top) I.duckH = Mathf.Max(I.duckH, Mathf.Clamp01(sec2.taban * 1.15f));
+        if (ti.hat == Hat.Patlama || ti.hat == Hat.Top) I.duckH = Mathf.Max(I.duckH, Mathf.Clamp01(secilen.taban * 1.15f));
     }
 
     public static void Cal2D(string ad, float guc)
