@@ -189,16 +189,16 @@ public class Seslendirme : MonoBehaviour
         // Konusurken muzik + ortam alcalsin de net okunsun
         Ses.konusma = Mathf.MoveTowards(Ses.konusma, Konusuyor ? 1 : 0, dt * (Konusuyor ? 4f : 1.5f));
 
-        var bat = Savas.I; var its = Sehir.I;
-        if (kip == 0 || ((!bat || !bat.basladi) && (!its || !its.basladi))) return;
-        bool savas = bat ? bat.kazanan < 0 : its.kazanan < 0;
+        var sav = Savas.I; var seh = Sehir.I;
+        if (kip == 0 || ((!sav || !sav.basladi) && (!seh || !seh.basladi))) return;
+        bool savas = sav ? sav.kazanan < 0 : seh.kazanan < 0;
 
         if (turT > 0)
         {
             turT -= dt;
             if (turT <= 0)
             {
-                if (its)
+                if (seh)
                 {
                     Spiker2("sp_sehir_tur_bas", "sp_tur_bas", 2);
                 }
@@ -215,15 +215,15 @@ public class Seslendirme : MonoBehaviour
         if (savas)
         {
             durumT -= dt;
-            if (durumT <= 0 && its)
+            if (durumT <= 0 && seh)
             {
                 // Durum raporu: kazanmaya yakin, onde ya da basabas
                 durumT = Random.Range(35f, 50f);
-                int i = its.Oran(0) >= its.Oran(1) ? 0 : 1;
-                float f = its.Oran(i) - its.Oran(1 - i);
+                int i = seh.Oran(0) >= seh.Oran(1) ? 0 : 1;
+                float f = seh.Oran(i) - seh.Oran(1 - i);
                 // yakinDedi keeps the same team's near-win line from repeating until another team
                 // is called or a new round resets it.
-                if (its.Oran(i) >= its.Esik - 0.1f && yakinDedi != i)
+                if (seh.Oran(i) >= seh.Esik - 0.1f && yakinDedi != i)
                 {
                     yakinDedi = i;
                     Spiker2("sp_sehir_yakin_" + T(i), "sp_" + T(i) + "_yakin", 1);
@@ -235,21 +235,21 @@ public class Seslendirme : MonoBehaviour
                 }
                 else Spiker("sp_basabas", 0);
             }
-            else if (durumT <= 0 && bat)
+            else if (durumT <= 0 && sav)
             {
                 durumT = Random.Range(35f, 50f);
                 // |F|/62 above 0.72 counts as near to winning; otherwise Fhiz decides who is
                 // ahead.
-                float f = bat.F / 62f;
+                float f = sav.F / Savas.TUR_SINIR;
                 int i = f > 0 ? 0 : 1;
                 if (Mathf.Abs(f) > 0.72f && yakinDedi != i)
                 {
                     yakinDedi = i;
                     Spiker("sp_" + T(i) + "_yakin", 1);
                 }
-                else if (Mathf.Abs(bat.Fhiz) > 0.45f)
+                else if (Mathf.Abs(sav.Fhiz) > 0.45f)
                 {
-                    int j = bat.Fhiz > 0 ? 0 : 1;
+                    int j = sav.Fhiz > 0 ? 0 : 1;
                     Spiker("sp_" + T(j) + "_onde", 0);
                     Telsiz(1 - j, 14);
                 }
