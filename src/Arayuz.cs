@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.InputSystem.UI;
@@ -29,7 +28,7 @@ public class Arayuz : MonoBehaviour
     private Image cubukM, cubukK, parilti;
     private RawImage okM, okK;
     private RectTransform cizgi;
-    private float okK_;
+    private float okT;
     public CanvasGroup kenarGrup;
     public int kenarKip;
     private float kenarT;
@@ -525,9 +524,9 @@ public class Arayuz : MonoBehaviour
 
     IEnumerator Resimler()
     {
-        var head = Baglanti.Sunucu + "/api/hediye-resimleri";
+        var adres = Baglanti.Sunucu + "/api/hediye-resimleri";
         Dictionary<string, object> liste = null;
-        using (var r = UnityWebRequest.Get(head))
+        using (var r = UnityWebRequest.Get(adres))
         {
             r.timeout = 10; yield return r.SendWebRequest();
             if (r.result == UnityWebRequest.Result.Success) liste = MiniJson.Nesne(r.downloadHandler.text);
@@ -888,18 +887,18 @@ public class Arayuz : MonoBehaviour
             anT = Time.unscaledTime;
             gecen = 0;
             var yuz = oge.ad.Length > 0 ? YuzAl(oge.res) : null; // önce önbellekten bak
-            bool rtb = yuz != null;
+            bool yuzVar = yuz != null;
             anY.text = oge.t < 0 ? "<color=#FFD67A>ÖNE ÇIKANLAR</color>     " + oge.yazi : "<color=#FFD67A>@" + oge.ad + "</color>    " + oge.yazi;
             // The background fits the text plus 100 px with a photo or 44 without, clamped to
             // 360..1000.
-            float gw = Mathf.Clamp(anY.preferredWidth + (rtb ? 100 : 44), 360, 1000);
+            float gw = Mathf.Clamp(anY.preferredWidth + (yuzVar ? 100 : 44), 360, 1000);
             anZemin.rectTransform.sizeDelta = new Vector2(gw, 64);
             anSerit.rectTransform.anchoredPosition = new Vector2(-gw / 2 + 12, 0);
             anSerit.color = oge.t < 0 ? ALTIN : TAKIM[oge.t];
             anYuz.texture = yuz;
-            anYuz.enabled = rtb;
+            anYuz.enabled = yuzVar;
             anYuz.rectTransform.anchoredPosition = new Vector2(-gw / 2 + 46, 0);
-            anY.rectTransform.anchoredPosition = new Vector2(rtb ? 34 : 4, 0); // yüz varken yazı sağa kayar
+            anY.rectTransform.anchoredPosition = new Vector2(yuzVar ? 34 : 4, 0); // yüz varken yazı sağa kayar
         }
         // Fades in over 0.25 s, holds until 4 s, and fades out by 4.4 s. That leaves a gap before
         // the 7 s mark allows the next entry.
@@ -989,34 +988,34 @@ public class Arayuz : MonoBehaviour
                 // labels' zero anchors set in EtiketKur.
                 var sp = new Vector2(p.x * kok.rect.width, p.y * kok.rect.height);
                 if (Kapali(sp)) continue;
-                bool bos = false;
+                bool cakis = false;
                 // A label within 150 px horizontally and 40 px vertically of one already placed
                 // this frame is dropped rather than drawn on top of it.
                 foreach (var d in dolu)
-                    if (Mathf.Abs(d.x - sp.x) < 150 && Mathf.Abs(d.y - sp.y) < 40) bos = true;
-                if (bos) continue;
+                    if (Mathf.Abs(d.x - sp.x) < 150 && Mathf.Abs(d.y - sp.y) < 40) cakis = true;
+                if (cakis) continue;
                 dolu.Add(sp);
                 var e = etiketler[k++];
                 e.r.gameObject.SetActive(true);
                 e.r.anchoredPosition = sp;
                 var yz = YuzAl(bir.resim);
-                bool rtb = yz != null;
+                bool yuzVar = yz != null;
                 // The layout is rebuilt only when the name or the photo state changes. The width
                 // comes from preferredWidth, which re-measures the text.
-                if (e.t.text != bir.isim || e.res != (rtb ? bir.resim : ""))
+                if (e.t.text != bir.isim || e.res != (yuzVar ? bir.resim : ""))
                 {
                     e.t.text = bir.isim;
-                    e.res = rtb ? bir.resim : "";
+                    e.res = yuzVar ? bir.resim : "";
                     // Background width is the text width plus 50, at least 90, plus 40 when a
                     // photo shows. A 100 px name with a photo gives 150 + 40 = 190.
-                    float w = Mathf.Max(90, e.t.preferredWidth + 50) + (rtb ? 40 : 0);
+                    float w = Mathf.Max(90, e.t.preferredWidth + 50) + (yuzVar ? 40 : 0);
                     e.zemin.rectTransform.sizeDelta = new Vector2(w, 40);
                     e.im.rectTransform.sizeDelta = new Vector2(w * 0.8f, 5);
                     e.im.rectTransform.anchoredPosition = new Vector2(0, -22);
-                    e.t.rectTransform.anchoredPosition = new Vector2(rtb ? 20 : 0, 0);
+                    e.t.rectTransform.anchoredPosition = new Vector2(yuzVar ? 20 : 0, 0);
                     e.yuz.rectTransform.anchoredPosition = new Vector2(-w / 2 + 22, 0);
                     e.yuz.texture = yz;
-                    e.yuz.enabled = rtb;
+                    e.yuz.enabled = yuzVar;
                 }
                 e.im.color = TAKIM[bir.takim];
                 // Scale is 26 / distance, clamped to 0.62..1.05. At distance 26 the scale is 1. At
@@ -1053,7 +1052,7 @@ public class Arayuz : MonoBehaviour
         ok.sizeDelta = new Vector2(1080, 116);
         ok.anchoredPosition = new Vector2(0, -190);
         zaferOk = ok.gameObject;
-        var panel = Im(ok, Gecis(), new Color(0.010f, 0.015f, 0.025f, 0.78f), ORT, Vector2.zero, new Vector2(1000, 112));
+        Im(ok, Gecis(), new Color(0.010f, 0.015f, 0.025f, 0.78f), ORT, Vector2.zero, new Vector2(1000, 112));
         Yz(ok, "ÖNE ÇIKANLAR", 30, ALTIN, ORT, new Vector2(0, 30), new Vector2(800, 36), TextAnchor.MiddleCenter, true, 2f); // panonun kendi başlığı
         zaferO = Yz(ok, "", 48, Color.white, ORT, new Vector2(0, -16), new Vector2(980, 60), TextAnchor.MiddleCenter, true, 2.4f);
     }
@@ -1178,9 +1177,9 @@ public class Arayuz : MonoBehaviour
             bs.raycastTarget = true;
             Gr(bs, new Color(0.33f, 0.55f, 0.27f), new Color(0.15f, 0.31f, 0.14f));
             Im(bs.transform, Duz(), new Color(1, 1, 1, 0.32f), ORT, new Vector2(0, 56), new Vector2(660, 2));
-            var b0 = bs.gameObject.AddComponent<Button>();
-            Renk(b0);
-            b0.onClick.AddListener(Basla);
+            var b = bs.gameObject.AddComponent<Button>();
+            Renk(b);
+            b.onClick.AddListener(Basla);
             Yz(bs.transform, "YAYINA HAZIRIM", 60, Color.white, ORT, new Vector2(0, 2), new Vector2(680, 118), TextAnchor.MiddleCenter, true, 1.2f);
 
             // --- Ayarlar: her biri basılabilir düğme ---
@@ -1221,9 +1220,9 @@ public class Arayuz : MonoBehaviour
         {
             var db = Im(m, Duz(), satirR, ORT, new Vector2(0, sy + 4), new Vector2(680, 58));
             db.raycastTarget = true;
-            var b5 = db.gameObject.AddComponent<Button>();
-            Renk(b5);
-            b5.onClick.AddListener(Application.Quit);
+            var b = db.gameObject.AddComponent<Button>();
+            Renk(b);
+            b.onClick.AddListener(Application.Quit);
             Yz(db.transform, "OYUNDAN ÇIK", 30, new Color(1f, 0.47f, 0.42f), ORT, Vector2.zero, new Vector2(680, 58), TextAnchor.MiddleCenter, true, 0);
         }
 
@@ -1362,7 +1361,7 @@ public class Arayuz : MonoBehaviour
         if (menuAcik) return;
 
         // Taraf alanları ucuna dayanmasın
-        cubuk = Mathf.Lerp(cubuk, 0.5f + s.F / 62 * 0.5f, dt * 3);
+        cubuk = Mathf.Lerp(cubuk, 0.5f + s.F / Savas.TUR_SINIR * 0.5f, dt * 3);
         const float iz = 880; // şeridin içi
         // Each side keeps at least 104 px of the 880 px trough. At cubuk = 0.75, mW = 660 and red
         // gets 220. At cubuk = 0.95 the raw 836 is clamped to 776.
@@ -1377,13 +1376,13 @@ public class Arayuz : MonoBehaviour
         // it red. At |z| = 1 the glow is 70% team colour.
         float z = Mathf.Clamp(s.Fhiz * 1.6f, -1, 1);
         parilti.color = Color.Lerp(new Color(1, 1, 1, 0.35f + 0.15f * Mathf.Sin(Time.unscaledTime * 4)), z > 0 ? MAVI : KIRMIZI, Mathf.Abs(z) * 0.7f);
-        okK_ += dt;
+        okT += dt;
         // A UV width of (mW - 10) / 46 tiles the arrow texture once per ~46 px, so arrows keep
         // their size as the bar grows. Scroll speed rises with z only when blue is advancing.
-        okM.uvRect = new Rect(-okK_ * (0.25f + Mathf.Max(0, z) * 1.4f), 0, (mW - 10) / 46, 1);
+        okM.uvRect = new Rect(-okT * (0.25f + Mathf.Max(0, z) * 1.4f), 0, (mW - 10) / 46, 1);
         // The negative UV width mirrors the texture, so red's arrows point the other way. Its
         // speed rises only when z is negative.
-        okK.uvRect = new Rect(okK_ * -(0.25f + Mathf.Max(0, -z) * 1.4f), 0, -(iz - mW - 10) / 46, 1);
+        okK.uvRect = new Rect(okT * -(0.25f + Mathf.Max(0, -z) * 1.4f), 0, -(iz - mW - 10) / 46, 1);
 
         for (int t = 0; t < 2; t++)
         {
