@@ -107,9 +107,9 @@ public static class SehirDunya
 
     static bool Dolu(float x, float z, float r)
     {
-        foreach (var bY in kutular)
+        foreach (var b in kutular)
         {
-            var b = bY; float dx = x - b.m.x, dz = z - b.m.y;
+            float dx = x - b.m.x, dz = z - b.m.y;
             // The point is tested against the box grown by r on every side, measured along the
             // box's own axes.
             if (Mathf.Abs(dx * b.u.x + dz * b.u.y) < b.a + r && Mathf.Abs(-dx * b.u.y + dz * b.u.x) < b.b + r) return true;
@@ -136,10 +136,10 @@ public static class SehirDunya
         // The outer ring, past 72 on x or 104 on z, gets houses 55% of the time. Elsewhere the
         // chance is the value of KALDIRIM (0.14), so changing the curb height also changes this
         // mix.
-        bool santr = Mathf.Abs(x) > 72f || Mathf.Abs(z) > 104f;
+        bool dis = Mathf.Abs(x) > 72f || Mathf.Abs(z) > 104f;
         for (int d = 0; d < 24; d++)
         {
-            var havuz = yalnizApt ? APT : (Sans(santr ? 0.55f : KALDIRIM) ? EV : APT);
+            var havuz = yalnizApt ? APT : (Sans(dis ? 0.55f : KALDIRIM) ? EV : APT);
             var t = havuz[rn.Next(havuz.Length)];
             // A type is not repeated right after itself until attempt 17. sonTip is static, so
             // this carries across rows and calls.
@@ -192,12 +192,12 @@ public static class SehirDunya
         if (len < 7f) return 0f;
         var tipler = new List<Tip>(); var bosluk = new List<float>();
         float miktar = 0f;
-        float sanal = (yon < 2) ? (a0 + a1) / 2 : sabit;
-        float sanal2 = (yon < 2) ? sabit : (a0 + a1) / 2;
+        float mx = (yon < 2) ? (a0 + a1) / 2 : sabit;
+        float mz = (yon < 2) ? sabit : (a0 + a1) / 2;
         for (int say = 0; say < 40; say++)
         {
             float gb = (gecit && tipler.Count > 0 && Sans(0.38f)) ? R(3.2f, 4.2f) : 0f;
-            var t = Sec(sanal, sanal2, len - miktar - gb, yalnizApt);
+            var t = Sec(mx, mz, len - miktar - gb, yalnizApt);
             // When nothing fits, the row is retried with a fresh random gap, and it stops once
             // less than 7 m remains. The 40-attempt cap bounds this.
             if (t.ad == null) { if (len - miktar < 7f) break; continue; }   // bu kı́sa kenara sı́ğmadı, dene
@@ -212,7 +212,7 @@ public static class SehirDunya
         {
             // Index 1 and up puts the single leftover gap between two buildings, never before the
             // first.
-            bosluk[1 + rn.Next(tipler.Count - 1)] = artan; artan = 0f;
+            bosluk[1 + rn.Next(tipler.Count - 1)] = artan;
         }
         else if (gecit && tipler.Count > 1)
         {
@@ -224,9 +224,9 @@ public static class SehirDunya
         }
         else bas = artan / 2f;
         float c = a0 + bas, derin = 0f;
-        for (int d2 = 0; d2 < tipler.Count; d2++)
+        for (int i = 0; i < tipler.Count; i++)
         {
-            var t = tipler[d2]; c += bosluk[d2];
+            var t = tipler[i]; c += bosluk[i];
             float m = c + t.W / 2f; c += t.W; derin = Mathf.Max(derin, t.D);
             switch (yon)
             {
@@ -247,10 +247,10 @@ public static class SehirDunya
         // at one random end.
         int n = Mathf.FloorToInt((a1 - a0 - gecit) / 6f);
         if (n <= 0) return;
-        float bla = Sans(0.5f) ? a0 : a1 - n * 6;
+        float bas = Sans(0.5f) ? a0 : a1 - n * 6;
         for (int i = 0; i < n; i++)
         {
-            float m = bla + 3f + i * 6;
+            float m = bas + 3f + i * 6;
             string s = Sans(0.2f) ? "sduvar_k" : "sduvar";
             // A half length of 3.05 makes neighbouring pieces overlap by 0.1 m.
             if (xBoyunca) Esya(s, m, sabit, 0f, 3.05f, 0.22f, 2.3f, KALDIRIM);
@@ -457,13 +457,13 @@ public static class SehirDunya
                 yKald.Kutu(minX, maxX, maxZ, maxZ + 16, -0.30f, KALDIRIM, 1f);
                 // x and y give the position, with 0 meaning centred on the city. z and w give the
                 // size.
-                foreach (var lvDum in new Vector4[] { new Vector4(minX - 8, 0, 16, maxZ - minZ + 32), new Vector4(maxX + 8, 0, 16, maxZ - minZ + 32),
+                foreach (var lv in new Vector4[] { new Vector4(minX - 8, 0, 16, maxZ - minZ + 32), new Vector4(maxX + 8, 0, 16, maxZ - minZ + 32),
                          new Vector4(0, minZ - 8, maxX - minX, 16), new Vector4(0, maxZ + 8, maxX - minX, 16) })
                 {
                     var k = new GameObject("dis"); k.transform.SetParent(kok);
-                    k.transform.position = new Vector3(lvDum.x == 0 ? (minX + maxX) / 2 : lvDum.x, -.36f, lvDum.y == 0 ? (minZ + maxZ) / 2 : lvDum.y);
-                    k.AddComponent<BoxCollider>().size = new Vector3(lvDum.z, 1, lvDum.w);
-                    kaynak.Add(new NavMeshBuildSource { shape = NavMeshBuildSourceShape.Box, size = new Vector3(lvDum.z, 1, lvDum.w), transform = Matrix4x4.TRS(k.transform.position, Quaternion.identity, Vector3.one), area = 0 });
+                    k.transform.position = new Vector3(lv.x == 0 ? (minX + maxX) / 2 : lv.x, -.36f, lv.y == 0 ? (minZ + maxZ) / 2 : lv.y);
+                    k.AddComponent<BoxCollider>().size = new Vector3(lv.z, 1, lv.w);
+                    kaynak.Add(new NavMeshBuildSource { shape = NavMeshBuildSourceShape.Box, size = new Vector3(lv.z, 1, lv.w), transform = Matrix4x4.TRS(k.transform.position, Quaternion.identity, Vector3.one), area = 0 });
                 }
                 Sira(minX - 13, maxX + 13, minZ - b, 1, false, KALDIRIM, true);
                 Sira(minX - 13, maxX + 13, maxZ + b, 0, false, KALDIRIM, true);
@@ -489,7 +489,7 @@ public static class SehirDunya
                     for (int j = 0; j < say; j++)
                     {
                         float z4 = Mathf.Lerp(gz0, gz1, (j + R(0.2f, 0.8f)) / say);
-                        int yan = ((j + i + z3) % 2 == 0 ? 1 : -1);
+                        int yan = (j + i + z3) % 2 == 0 ? 1 : -1;
                         int tur2 = rn.Next(7);
                         // Type 1 (car hull) is kept at the street edge, 1.25 m in from the curb.
                         if (tur2 == 1) SiperEsya(SX[i] + yan * (gen - 1.25f), z4, 90, 0f, 1);
@@ -505,7 +505,7 @@ public static class SehirDunya
                     for (int j = 0; j < say; j++)
                     {
                         float x5 = Mathf.Lerp(gx0, gx1, (j + R(0.2f, 0.8f)) / say);
-                        int yan = ((j + i + z5) % 2 == 0 ? 1 : -1);
+                        int yan = (j + i + z5) % 2 == 0 ? 1 : -1;
                         int tur2 = rn.Next(7);
                         if (tur2 == 1) SiperEsya(x5, SZ[z5] + yan * (gen - 1.25f), 0, 0f, 1);
                         else SiperEsya(x5, SZ[z5] + yan * R(0.9f, gen - 2.1f), 90 + R(-6, 6), 0f, tur2);
@@ -552,21 +552,21 @@ public static class SehirDunya
                 }
                 for (float z6 = minZ + 6; z6 < maxZ - 8; z6 += ica(9f, 20f))
                 {
-                    if (!dzd(z6, 1f)) { float gl = ica(1.2f, 3.2f), ga = ica(1.5f, 5f); float gz2 = x + ica(-gen + 0.8f, gen - 0.8f - gl); czY.Ust(gz2, gz2 + gl, z6, z6 + ga, 0.008f, ica(0.74f, .88f)); }
+                    if (!dzd(z6, 1f)) { float gl = ica(1.2f, 3.2f), ga = ica(1.5f, 5f); float gx = x + ica(-gen + 0.8f, gen - 0.8f - gl); czY.Ust(gx, gx + gl, z6, z6 + ga, 0.008f, ica(0.74f, .88f)); }
                 }
                 for (float z6 = minZ + 11; z6 < maxZ - 6; z6 += 26f)
                 { if (!dzd(z6, .5f)) { float kap = (int)(z6 / 26f) % 2 == 0 ? x - gen + 0.08f : x + gen - 0.52f; czY.Ust(kap, kap + 0.44f, z6, z6 + 0.78f, 0.014f, 0.3f); } }
                 // Crossing stripes are 2.2 m long, starting 0.9 m outside the cross street's edge,
                 // and each is skipped with a 30% chance.
                 for (int z7 = 0; z7 < SZ.Length; z7++) for (int yan = -1; yan <= 1; yan += 2)
-                    { float cz = SZ[z7] + yan * (SZG[z7] + 0.9f), giris = cz + yan * 2.2f; if (giris < minZ || giris > maxZ) continue; for (float z6 = x - gen + 0.55f; z6 < x + gen - 1; z6++) if (r2.NextDouble() > .3) czY.Ust(z6, z6 + .5f, Mathf.Min(cz, giris), Mathf.Max(cz, giris), 0.012f, ica(1.12f, 1.26f)); }
+                    { float cz = SZ[z7] + yan * (SZG[z7] + 0.9f), giris = cz + yan * 2.2f; if (giris < minZ || giris > maxZ) continue; for (float x6 = x - gen + 0.55f; x6 < x + gen - 1; x6++) if (r2.NextDouble() > .3) czY.Ust(x6, x6 + .5f, Mathf.Min(cz, giris), Mathf.Max(cz, giris), 0.012f, ica(1.12f, 1.26f)); }
             }
             for (int z8 = 0; z8 < SZ.Length; z8++)
             {
                 float z = SZ[z8], gen = SZG[z8];
                 for (float x6 = minX + 1; x6 < maxX - 3; x6 += 5.5f) if (gen > 4.2f && !dxd(x6, 3.4f) && !dxd(x6 + 2.6f, 3.4f) && r2.NextDouble() < .8) czY.Ust(x6, x6 + 2.6f, z - 0.07f, z + 0.07f, 0.012f, ica(1.13f, 1.27f));
                 for (float x6 = minX; x6 < maxX; x6 += 4f) if (!dxd(x6 + 2f, 0)) { czY.Ust(x6, x6 + 4, z - gen, z - gen + ica(.35f, .65f), 0.010f, ica(.5f, .66f)); czY.Ust(x6, x6 + 4, z + gen - ica(.35f, .65f), z + gen, 0.010f, ica(.5f, .66f)); }
-                for (float x6 = minX + 6; x6 < maxX - 8; x6 += ica(9f, 20f)) if (!dxd(x6, 1f)) { float gl = ica(1.5f, 5f), ga = ica(1.2f, 3.2f); float gz2 = z + ica(-gen + 0.8f, gen - 0.8f - ga); czY.Ust(x6, x6 + gl, gz2, gz2 + ga, 0.008f, ica(0.74f, .88f)); }
+                for (float x6 = minX + 6; x6 < maxX - 8; x6 += ica(9f, 20f)) if (!dxd(x6, 1f)) { float gl = ica(1.5f, 5f), ga = ica(1.2f, 3.2f); float gz = z + ica(-gen + 0.8f, gen - 0.8f - ga); czY.Ust(x6, x6 + gl, gz, gz + ga, 0.008f, ica(0.74f, .88f)); }
                 for (int x7 = 0; x7 < SX.Length; x7++) for (int yan = -1; yan <= 1; yan += 2)
                     { float cx = SX[x7] + yan * (SXG[x7] + 0.9f), giris = cx + yan * 2.2f; if (giris < minX || giris > maxX) continue; for (float z6 = z - gen + 0.55f; z6 < z + gen - 1; z6++) if (r2.NextDouble() > .3) czY.Ust(Mathf.Min(cx, giris), Mathf.Max(cx, giris), z6, z6 + .5f, 0.012f, ica(1.12f, 1.26f)); }
             }
@@ -640,9 +640,8 @@ public static class SehirDunya
 
     static void SiperKur()
     {
-        foreach (var kY in kutular)
+        foreach (var k in kutular)
         {
-            var k = kY;
             var mer = new Vector3(k.m.x, 0f, k.m.y);
             var ileri = new Vector3(k.u.x, 0f, k.u.y);
             var yan = new Vector3(-k.u.y, 0f, k.u.x);
