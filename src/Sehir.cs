@@ -181,7 +181,7 @@ public class Sehir : MonoBehaviour
         }
         // Signed distance to the two bases. Negative means closer to base 0, so after the
         // ascending sort the intersections run from team 0's side to team 1's side.
-        System.Func<int, float> F = (i => (K[i] - SehirDunya.us[0]).magnitude - (K[i] - SehirDunya.us[1]).magnitude);
+        System.Func<int, float> F = i => (K[i] - SehirDunya.us[0]).magnitude - (K[i] - SehirDunya.us[1]).magnitude;
         sira.Sort((a, b) => F(a).CompareTo(F(b)));
         int yari = K.Count / 2;
         for (int i = 0; i < K.Count; i++)
@@ -701,7 +701,7 @@ public class Sehir : MonoBehaviour
             {
                 continue;
             }
-            List<Birim> d2 = canli[1 - m.takim];
+            List<Birim> dus = canli[1 - m.takim];
             Vector3 hedef = SehirDunya.us[1 - m.takim];
             // A fresh pick is, with even odds, a front intersection not owned by the squad's team.
             // Otherwise it is the intersection nearest a random enemy, with up to 400 added to
@@ -711,9 +711,9 @@ public class Sehir : MonoBehaviour
             {
                 hedef = cep.Value;
             }
-            else if (d2.Count > 0)
+            else if (dus.Count > 0)
             {
-                Birim h = d2[Random.Range(0, d2.Count)];
+                Birim h = dus[Random.Range(0, dus.Count)];
                 float d0 = float.MaxValue;
                 foreach (Vector3 k2 in SehirDunya.kavsaklar)
                 {
@@ -776,16 +776,16 @@ public class Sehir : MonoBehaviour
         {
             Ses.Cal("vizilti", hedef.Govde, 0.7f, Random.Range(0.85f, 1.2f), 1, -1);
         }
-        RaycastHit vur2;
+        RaycastHit carp;
         // Misses are traced up to 110 m against layer mask 1 only, for the impact effect. Surfaces
         // whose normal has y above 0.6 count as ground.
-        if (Physics.Raycast(n, yon, out vur2, 110f, 1))
+        if (Physics.Raycast(n, yon, out carp, 110f, 1))
         {
             if (izli)
             {
-                Efekt.I.Iz(n, vur2.point, 1f);
+                Efekt.I.Iz(n, carp.point, 1f);
             }
-            vurus.Add(new Vurus { t = vur2.distance / 420f, p = vur2.point, nr = vur2.normal, yer = vur2.normal.y > 0.6f, n = n });
+            vurus.Add(new Vurus { t = carp.distance / 420f, p = carp.point, nr = carp.normal, yer = carp.normal.y > 0.6f, n = n });
         }
         else if (izli)
         {
@@ -944,8 +944,8 @@ public class Sehir : MonoBehaviour
         System.Globalization.CultureInfo C = System.Globalization.CultureInfo.InvariantCulture;
         float t0 = Time.realtimeSinceStartup;
         List<float> kare = new List<float>(8000);
-        AudioListener beden = FindAnyObjectByType<AudioListener>();
-        SesKayit sk = Oyun.Arg("-seskayit") != null && beden ? beden.gameObject.AddComponent<SesKayit>() : null;
+        AudioListener kulak = FindAnyObjectByType<AudioListener>();
+        SesKayit sk = Oyun.Arg("-seskayit") != null && kulak ? kulak.gameObject.AddComponent<SesKayit>() : null;
         yield return new WaitForSeconds(18f);
         yield return Tus(Key.V);
         SDestek D = SDestek.I;
@@ -969,17 +969,17 @@ public class Sehir : MonoBehaviour
                 }
             }
             Catisma ka = EnYakin(kamYer, 999f, 0);
-            Vector3 nav = ka != null ? ka.p : SehirDunya.us[1 - x.takim];
-            o.TestSerbest(nav + new Vector3(-x.v * 0.6f, x.v * 0.55f, -x.v * 0.6f), 36f, 45f);
+            Vector3 mer = ka != null ? ka.p : SehirDunya.us[1 - x.takim];
+            o.TestSerbest(mer + new Vector3(-x.v * 0.6f, x.v * 0.55f, -x.v * 0.6f), 36f, 45f);
             yield return null;
             yield return null;
             kamYer = Camera.main.transform.position;
-            int sy0 = D.oldurdu;
+            int oldurdu0 = D.oldurdu;
             Hediye(x.takim, st, 1, "Deneme", 0, "");
             Vector3 v = D.sonHedef;
             Vector3 kam = v + new Vector3(-x.v * 0.4f, x.v * 0.85f, -x.v * 0.4f);
-            Vector3 iki = v + (x.ad == "Confetti" ? Vector3.up * 14f : Vector3.up * 2f) - kam;
-            o.TestSerbest(kam, -Mathf.Atan2(iki.y, new Vector2(iki.x, iki.z).magnitude) * Mathf.Rad2Deg, Mathf.Atan2(iki.x, iki.z) * Mathf.Rad2Deg);
+            Vector3 bak = v + (x.ad == "Confetti" ? Vector3.up * 14f : Vector3.up * 2f) - kam;
+            o.TestSerbest(kam, -Mathf.Atan2(bak.y, new Vector2(bak.x, bak.z).magnitude) * Mathf.Rad2Deg, Mathf.Atan2(bak.x, bak.z) * Mathf.Rad2Deg);
             float bas = Time.time;
             int i = 0;
             float son = x.sn[x.sn.Length - 1] + 1.2f;
@@ -993,7 +993,7 @@ public class Sehir : MonoBehaviour
                     i++;
                 }
             }
-            rp.Append(" | " + x.ad + " oldurdu " + (D.oldurdu - sy0));
+            rp.Append(" | " + x.ad + " oldurdu " + (D.oldurdu - oldurdu0));
         }
         kare.Sort();
         float top = 0f;
@@ -1087,8 +1087,8 @@ public class Sehir : MonoBehaviour
                 c = g;
             }
         }
-        string kimdi = Oyun.Arg("-q");
-        if (c != null && kimdi != "0")
+        string q = Oyun.Arg("-q");
+        if (c != null && q != "0")
         {
             Vector3 geri = SehirDunya.us[o.takim] - c.p;
             geri.y = 0f;
@@ -1177,7 +1177,7 @@ public class Sehir : MonoBehaviour
             File.WriteAllBytes(Path.Combine(cik, ad, kn.ToString("00000") + ".jpg"), tx.EncodeToJPG(92));
             // A 2× texture is made every frame; destroying it keeps memory from growing over a
             // long capture.
-            UnityEngine.Object.Destroy(tx);
+            Destroy(tx);
             kn++;
             t += 0.0166666675f;
         }
@@ -1186,7 +1186,7 @@ public class Sehir : MonoBehaviour
         Debug.Log("CEKIM " + ad + " kare " + kn);
     }
 
-    public System.Collections.IEnumerator Test()
+    public IEnumerator Test()
     {
         Application.logMessageReceived += Kayit;
         InputSystem.settings.backgroundBehavior = InputSettings.BackgroundBehavior.IgnoreFocus;
@@ -1363,10 +1363,10 @@ public class Sehir : MonoBehaviour
                 else
                 {
                     adim++;
-                    Vector3 p01 = o.transform.position;
+                    Vector3 p0 = o.transform.position;
                     yield return Tus(Key.Q);
                     yield return new WaitForSeconds(0.4f);
-                    rp.Append(" | Q " + (o.transform.position - p01).magnitude.ToString("0", C) + " m, catismaya " + (o.transform.position - c.p).magnitude.ToString("0", C) + " m");
+                    rp.Append(" | Q " + (o.transform.position - p0).magnitude.ToString("0", C) + " m, catismaya " + (o.transform.position - c.p).magnitude.ToString("0", C) + " m");
                     yield return Kare_(Path.Combine(cik, "e_q_fps.png"));
                     yield return Tus(Key.V);
                     yield return new WaitForSeconds(0.4f);
