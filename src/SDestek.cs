@@ -188,11 +188,11 @@ public class SDestek : MonoBehaviour
             if (jt.j == null) { jt.t += dt; if (jt.t >= 0) { JetBasla(jt); jt.t = 0; } continue; }
             // This is the distance along the track from the aim point; the jets pass over it about
             // 1.86 s after they appear.
-            jt.t += dt; float i_ = -260f + jt.t * 140f;
+            jt.t += dt; float ofs = -260f + jt.t * 140f;
             for (int m = 0; m < 2; m++)
             {
                 // After 2.4 s the jets climb by 6*(t-2.4)² m and pitch up 9° per second.
-                Vector3 p = jt.a + jt.y * (i_ - m * 14) + Vector3.Cross(Vector3.up, jt.y) * (m == 0 ? -7 : 8) + Vector3.up * (62 + m * 3 + Mathf.Pow(Mathf.Max(0, jt.t - 2.4f), 2) * 6);
+                Vector3 p = jt.a + jt.y * (ofs - m * 14) + Vector3.Cross(Vector3.up, jt.y) * (m == 0 ? -7 : 8) + Vector3.up * (62 + m * 3 + Mathf.Pow(Mathf.Max(0, jt.t - 2.4f), 2) * 6);
                 jt.j[m].SetPositionAndRotation(p, Quaternion.LookRotation(jt.y) * Quaternion.Euler(-Mathf.Max(0, jt.t - 2.4f) * 9, 0, Mathf.Sin(jt.t * 2 + m) * 6));
                 Efekt.I.JetAtes(p - jt.j[m].forward * 6.4f, -jt.j[m].forward);
             }
@@ -281,8 +281,7 @@ public class SHeli : Birim
         aci += dt * 0.16f;
         Vector3 dair = merkez + new Vector3(Mathf.Cos(aci), 0, Mathf.Sin(aci)) * 20;
         Vector3 us = SehirDunya.us[takim];
-        Vector3 v;
-        v = donus ? us + Vector3.up * 80 : dair;
+        Vector3 v = donus ? us + Vector3.up * 80 : dair;
         if (!donus)
         {
             float zemin = Physics.Raycast(new Vector3(v.x, 160, v.z), Vector3.down, out var zh, 200, 1) ? zh.point.y : merkez.y;
