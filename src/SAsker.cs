@@ -190,13 +190,13 @@ public class SAsker : Birim
     // ------------------------------------------------------------------
     bool Hedefle(Vector3 p, float hiz, float ara = 4f)
     {
-        Vector3 goiz;
-        if (!SehirDunya.Yer(p, out goiz, ara)) { Sehir.I.yolsuz++; return false; }
+        Vector3 y;
+        if (!SehirDunya.Yer(p, out y, ara)) { Sehir.I.yolsuz++; return false; }
         // Each soldier's speed is scaled by its own 0.94–1.07 factor.
         ag.speed = hiz * hizYuru;
         ag.isStopped = false;
         takilT = 0;
-        return ag.SetDestination(goiz);
+        return ag.SetDestination(y);
     }
 
     Vector3 Slot()
@@ -252,14 +252,13 @@ public class SAsker : Birim
 
     void Algila()
     {
-        float u = ((Vector3)(transform.position - Sehir.I.kamYer)).sqrMagnitude;
+        float u = (transform.position - Sehir.I.kamYer).sqrMagnitude;
         // How often a soldier scans depends on camera distance: about every 0.26 s within 45 m,
         // 0.6 s within 100 m, otherwise 1.25 s.
         algiT = u < 45 * 45 ? Random.Range(0.22f, 0.30f) : u < 100 * 100 ? Random.Range(0.50f, 0.65f) : Random.Range(1.1f, 1.4f);
         var dusmanlar = Sehir.I.canli[1 - takim];
-        Vector3 benIleri;
-        Vector3 goz = transform.position; goz.y = goz.y + Goz;
-        benIleri = Quaternion.Euler(0, yon + bukS, 0) * Vector3.forward;
+        Vector3 goz = transform.position; goz.y += Goz;
+        Vector3 benIleri = Quaternion.Euler(0, yon + bukS, 0) * Vector3.forward;
         float uz = tur == Tur.Keskin ? 95 : 75;
 
         // The candidate arrays are static and shared by every soldier, so they must be cleared on
@@ -320,7 +319,7 @@ public class SAsker : Birim
                 // 1, so 0 means free. Any earlier claim is released first.
                 Birak(); siperNo = iy; SehirDunya.siperSahip[iy] = kimlik;
                 // Already within 0.4 m of the cover point.
-                if ((sp.g - (Vector3)transform.position).sqrMagnitude < 0.16f) { Yerles(true); return; }
+                if ((sp.g - transform.position).sqrMagnitude < 0.16f) { Yerles(true); return; }
                 if (Hedefle(sp.g, 4.3f)) { sipereGit = true; sipT = 0f; return; }
                 // If no path to the cover exists, give the claim back and fall through.
                 Birak();
@@ -354,7 +353,7 @@ public class SAsker : Birim
             SAsker o = l[i] as SAsker; if (o == null) continue;
             // Only soldiers holding a position, or heading to an open spot, occupy a place.
             // Everyone else is moved to a far point so they never match.
-            Vector3 v = o.d == D.Mevzi ? (Vector3)o.transform.position
+            Vector3 v = o.d == D.Mevzi ? o.transform.position
                         : o.sipereGit && o.siperNo < 0 ? o.acikYer : new Vector3(9999, 0, 0);
             if ((v - p).sqrMagnitude < r) return true;
         }
@@ -383,7 +382,7 @@ public class SAsker : Birim
         if (Time.time - sonGorT < 8f && Hedefle(sonGor, 3.4f)) kovalaT = Time.time + 9f;
     }
 
-    SAsker.P AtisPozu()
+    P AtisPozu()
     {
         // In the open, crouch low beyond 30 m (900 = 30²) or under suppression above 1.
         if (!siperli) return hedef != null && (hedef.transform.position - transform.position).sqrMagnitude > 900f ? P.Comel : bastirma <= 1f ? P.ComelYuk : P.Comel;
@@ -399,8 +398,8 @@ public class SAsker : Birim
         if (kose && siperNo >= 0)
         {
             var sp = SehirDunya.siperler[siperNo];
-            Vector3 hd = (p == P.Saklan || p == P.Sarjor) ? (Vector3)sp.p : sp.g;
-            if ((hd - (Vector3)transform.position).sqrMagnitude > 0.09f)
+            Vector3 hd = (p == P.Saklan || p == P.Sarjor) ? sp.p : sp.g;
+            if ((hd - transform.position).sqrMagnitude > 0.09f)
             {
                 ag.speed = 2f; ag.isStopped = false; ag.SetDestination(hd);
                 pozBekle = true; pozBekleT = 0f;
@@ -451,9 +450,9 @@ public class SAsker : Birim
             else if (!ag.pathPending && ag.remainingDistance < 0.3f)
             {
                 // Arrival counts as being at cover only within about 0.7 m of its point.
-                bool b = siperNo >= 0 && ((Vector3)SehirDunya.siperler[siperNo].g - (Vector3)transform.position).sqrMagnitude < 0.5f;
-                if (!b) Birak();
-                Yerles(b);
+                bool sip = siperNo >= 0 && (SehirDunya.siperler[siperNo].g - transform.position).sqrMagnitude < 0.5f;
+                if (!sip) Birak();
+                Yerles(sip);
                 return;
             }
             else if (siperNo < 0 && sipT > 3f) { Yerles(false); return; }
@@ -475,15 +474,15 @@ public class SAsker : Birim
 
         // Counts as arrived when there is no path, when within stopping distance + 0.25 m, or when
         // within 1.8 m but nearly stopped.
-        bool var = !ag.pathPending && (!ag.hasPath || ag.remainingDistance <= ag.stoppingDistance + 0.25f
-                                       || (ag.remainingDistance < 1.8f && hizS < 0.3f));
+        bool vardi = !ag.pathPending && (!ag.hasPath || ag.remainingDistance <= ag.stoppingDistance + 0.25f
+                                         || (ag.remainingDistance < 1.8f && hizS < 0.3f));
 
         // The stuck timer grows only while not arrived and slow, and drains at twice that rate.
-        if (!var && !ag.pathPending && hizS < 0.3f) takilT += dt; else takilT = Mathf.Max(0, takilT - dt * 2f);
+        if (!vardi && !ag.pathPending && hizS < 0.3f) takilT += dt; else takilT = Mathf.Max(0, takilT - dt * 2f);
         if (takilT > 1.6f)
         {
             takilT = 0; Sehir.I.takilma++; takilSay++;
-            if (Oyun.test && Sehir.I.takilma <= 40) Debug.Log("TAKIL " + kimlik + " yer " + ((Vector3)transform.position).ToString("0.0") + " varis " + ag.destination.ToString("0.0") + " kalan " + ag.remainingDistance.ToString("0.0") + " durum " + ag.pathStatus + " siper " + sipereGit + " kovala " + (kovalaT > 0) + " dur " + ag.isStopped + " hiz " + ag.speed.ToString("0.0") + " ist " + ag.desiredVelocity.magnitude.ToString("0.0"));
+            if (Oyun.test && Sehir.I.takilma <= 40) Debug.Log("TAKIL " + kimlik + " yer " + transform.position.ToString("0.0") + " varis " + ag.destination.ToString("0.0") + " kalan " + ag.remainingDistance.ToString("0.0") + " durum " + ag.pathStatus + " siper " + sipereGit + " kovala " + (kovalaT > 0) + " dur " + ag.isStopped + " hiz " + ag.speed.ToString("0.0") + " ist " + ag.desiredVelocity.magnitude.ToString("0.0"));
             if (sipereGit) { Birak(); Yerles(false); return; }
             kovalaT = 0; surum = -1;
             // Escalation when stuck: every time, pick a new slot angle. From the second time, turn
@@ -495,7 +494,7 @@ public class SAsker : Birim
 
         if (hizS > 0.45f && vel.sqrMagnitude > 0.1f)
             yon = Mathf.SmoothDampAngle(yon, Mathf.Atan2(vel.x, vel.z) * Mathf.Rad2Deg, ref donHiz, 0.13f, 470f, dt);
-        else if (var && hizS < 0.2f)
+        else if (vardi && hizS < 0.2f)
             yon = Mathf.MoveTowardsAngle(yon, nobetYon, dt * 70f);
 
         Adim();
