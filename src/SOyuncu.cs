@@ -109,10 +109,10 @@ public class SOyuncu : Birim
         gameObject.layer = KATMAN;
 
         cc = gameObject.AddComponent<CharacterController>();
-        cc.height = S_AGIR; cc.radius = 0.34f; cc.center = new Vector3(0f, 0.92f, 0f);
+        cc.height = 1.8f; cc.radius = 0.34f; cc.center = new Vector3(0f, 0.92f, 0f);
         cc.stepOffset = 0.35f; cc.slopeLimit = 45f; cc.skinWidth = 0.03f;
         engel = gameObject.AddComponent<NavMeshObstacle>();
-        engel.shape = NavMeshObstacleShape.Capsule; engel.radius = 0.42f; engel.height = S_AGIR;
+        engel.shape = NavMeshObstacleShape.Capsule; engel.radius = 0.42f; engel.height = 1.8f;
         // It starts disabled; Update keeps it enabled exactly while canli.
         engel.center = new Vector3(0f, 0.9f, 0f); engel.carving = false; engel.enabled = false;
 
@@ -269,7 +269,7 @@ public class SOyuncu : Birim
         else b.silahMF.sharedMesh = SBeden.SilahMesh(Tur.Piyade);
         durumH = 0;
         // kollar bedenin kendi malzemesinden türetilir
-        if (kolR) { if (!(kolMalz[takim])) { var mk = new Material(Birim.AskerMalz(takim, 0, 0)); mk.name = "oyuncuKol" + takim; kolMalz[takim] = mk; kolMalz[takim].SetColor("_Takim", Color.black); } kolR.sharedMaterial = kolMalz[takim]; }
+        if (kolR) { if (!kolMalz[takim]) { var mk = new Material(Birim.AskerMalz(takim, 0, 0)); mk.name = "oyuncuKol" + takim; kolMalz[takim] = mk; kolMalz[takim].SetColor("_Takim", Color.black); } kolR.sharedMaterial = kolMalz[takim]; }
     }
     private void Yerles()
     {
@@ -353,7 +353,7 @@ public class SOyuncu : Birim
         // Landing is kept 1.8 m short of whatever the sphere hits. Then steps of 2 m back toward
         // the player are tried until a grounded spot with a clear line is found. A wall at 12 m
         // gives tries at 10.2, 8.2, 6.2 and 4.2.
-        if (Physics.SphereCast(m, 0.38f, yon, out var ray, 30f, 1)) mesafe = ray.distance - S_AGIR;
+        if (Physics.SphereCast(m, 0.38f, yon, out var ray, 30f, 1)) mesafe = ray.distance - 1.8f;
         for (; mesafe >= 2.5f; mesafe -= 2f)
             if (SehirDunya.Yer(transform.position + yon * mesafe, out var y, 1.5f) && !Physics.Linecast(m, y + Vector3.up * 1f, 1))
             {
@@ -375,13 +375,13 @@ public class SOyuncu : Birim
         // friendly side. A zero vector falls back to world back.
         Vector3 ic = SehirDunya.us[takim] - hedef.p; ic.y = 0; ic = ic.sqrMagnitude > 1f ? ic.normalized : Vector3.back;
         var dus = Sehir.I.canli[1 - takim];
-        var y2 = Vector3.zero; bool var2 = false;
-        for (int aci = 0; aci < 14; aci++)
+        var y = Vector3.zero; bool bulundu = false;
+        for (int k = 0; k < 14; k++)
         {
             // The angles go 0, -24, +24, -48, +48 and so on up to -168 degrees. The radius is 15 m
             // for the first eight tries and 19 m after.
-            float aci_yon = ((aci + 1) / 2) * 24f * (aci % 2 == 0 ? 1f : -1f);
-            var n = hedef.p + Quaternion.Euler(0, aci_yon, 0) * ic * (aci < 8 ? 15f : 19f);
+            float aci = ((k + 1) / 2) * 24f * (k % 2 == 0 ? 1f : -1f);
+            var n = hedef.p + Quaternion.Euler(0, aci, 0) * ic * (k < 8 ? 15f : 19f);
             if (!SehirDunya.Yer(n, out var m, 2.5f)) continue;
             if (!SehirDunya.Ferah(m, 1.5f)) continue;
             bool cok = false;
@@ -390,12 +390,12 @@ public class SOyuncu : Birim
             if (cok) continue;
             // The first acceptable spot is kept as a fallback. A later one with a clear line to
             // the fight replaces it and ends the search.
-            if (!var2) { var2 = true; y2 = m; }
-            if (!Physics.Linecast(m + Vector3.up * 1.5f, hedef.p + Vector3.up * 1.3f, 1)) { y2 = m; break; }
+            if (!bulundu) { bulundu = true; y = m; }
+            if (!Physics.Linecast(m + Vector3.up * 1.5f, hedef.p + Vector3.up * 1.3f, 1)) { y = m; break; }
         }
-        if (!var2) { SArayuz.I.Bildir("Çatışmanın yanında uygun yer yok"); return false; }
-        Efekt.I.Toz(transform.position, 0.6f); Git(y2); Efekt.I.Toz(y2, 0.6f);
-        var bak = hedef.p - y2; bakX = Mathf.Atan2(bak.x, bak.z) * Mathf.Rad2Deg; bakY = 2f; hiz = Vector3.zero;
+        if (!bulundu) { SArayuz.I.Bildir("Çatışmanın yanında uygun yer yok"); return false; }
+        Efekt.I.Toz(transform.position, 0.6f); Git(y); Efekt.I.Toz(y, 0.6f);
+        var bak = hedef.p - y; bakX = Mathf.Atan2(bak.x, bak.z) * Mathf.Rad2Deg; bakY = 2f; hiz = Vector3.zero;
         dokunulmazT = 2f;
         return true;
     }
@@ -421,7 +421,7 @@ public class SOyuncu : Birim
     {
         // A frame hitch is treated as at most 0.05 s. A 0.2 s stall moves the camera and recoil as
         // one 0.05 s step.
-        float dt = Mathf.Min(Time.deltaTime, FARE); // takılmada kamera/tepme sıçramasın
+        float dt = Mathf.Min(Time.deltaTime, 0.05f); // takılmada kamera/tepme sıçramasın
         if (!Sehir.I || !Sehir.I.basladi) return;
         var kb = Keyboard.current; var fare = Mouse.current;
         bool fps = !SArayuz.I.menuAcik && kb != null;
@@ -462,7 +462,7 @@ public class SOyuncu : Birim
         if (nisanda != nisanOnce) { nisanOnce = nisanda; Mek(kNisan, 0.3f); }
         nisanK = Mathf.MoveTowards(nisanK, nisanda ? 1f : 0f, dt / 0.17f);
 
-        Vector3 hedef = Vector3.zero; bool depar = false;
+        Vector3 hedef = Vector3.zero;
         if (fps || testYon != Vector2.zero)
         {
             float kxh = testYon.x, kyh = testYon.y;
@@ -476,7 +476,7 @@ public class SOyuncu : Birim
             // This reads as (firing with ammo) or (shot within 0.22 s), so the slow-down outlasts
             // the trigger briefly.
             bool ateslik = ates && mermi > 0 || sonAt < 0.22f;
-            depar = kosM && kyh > 0 && !nisanda && !ateslik;
+            bool depar = kosM && kyh > 0 && !nisanda && !ateslik;
             hedef = Quaternion.Euler(0, bakX, 0) * new Vector3(kxh, 0, kyh);
             // Diagonal input is normalized so W+D is no faster than W.
             if (hedef.sqrMagnitude > 1f) hedef.Normalize();
@@ -505,15 +505,15 @@ public class SOyuncu : Birim
         transform.rotation = Quaternion.Euler(0, bakX, 0);
 
         var inf = b.an.IsInTransition(0) ? b.an.GetNextAnimatorStateInfo(0) : b.an.GetCurrentAnimatorStateInfo(0);
-        float ad = inf.normalizedTime * 2;
-        float kat = ad - adimA;
+        float faz = inf.normalizedTime * 2;
+        float kat = faz - adimA;
         bool yuru = yerde && hizS > 0.7f && (durumH == H_yuru || durumH == H_kos || durumH == H_depar);
         // Footsteps use the clip's normalized time doubled, giving two steps per loop. A step
         // plays whenever the integer part changes. A jump of 0.5 or more, from a loop wrap or
         // state switch, is ignored, and cadence is capped at 4.6 steps per second.
-        if (yuru && Mathf.Abs(kat) < 0.5f && dt > 0) { adimHz = Mathf.Lerp(adimHz, Mathf.Min(4.6f, Mathf.Abs(kat) / dt), 0.25f); if (Mathf.FloorToInt(ad) != Mathf.FloorToInt(adimA)) Adim(Mathf.Lerp(0.09f, 0.22f, hizS / S_DEPAR)); }
+        if (yuru && Mathf.Abs(kat) < 0.5f && dt > 0) { adimHz = Mathf.Lerp(adimHz, Mathf.Min(4.6f, Mathf.Abs(kat) / dt), 0.25f); if (Mathf.FloorToInt(faz) != Mathf.FloorToInt(adimA)) Adim(Mathf.Lerp(0.09f, 0.22f, hizS / S_DEPAR)); }
         else if (!yuru) adimHz = Mathf.MoveTowards(adimHz, 0, dt * 9);
-        adimA = ad;
+        adimA = faz;
         adimF += dt * adimHz;
         adimG = Mathf.MoveTowards(adimG, yerde ? Mathf.Clamp01(hizS / S_KOS) : 0, dt * 5); // yürüyüş sallantısının ağırlığı hıza göre
         kosK = Mathf.MoveTowards(kosK, (hizS > 5.9f && !nisanda) ? 1f : 0f, dt * 5);
@@ -666,19 +666,17 @@ public class SOyuncu : Birim
             return;
         }
         var mil = transform.position + Vector3.up * 1.62f;
-        float u, k2, k1;
-        Vector3 ky;
-        u = OmuzUz(mil, rot, omuz, n, out ky, out k2);
+        float u = OmuzUz(mil, rot, omuz, n, out _, out float tam);
         // The shoulder swaps only when the current side is blocked and at most every 0.7 s. The
         // other side must also give at least 0.8 m more room, so the camera does not flip back and
         // forth against walls.
-        if (u < k2 - 0.01f && Time.time > omuzT && OmuzUz(mil, rot, -omuz, n, out ky, out k1) > u + 0.8f) { omuz = -omuz; omuzT = Time.time + 0.7f; }
+        if (u < tam - 0.01f && Time.time > omuzT && OmuzUz(mil, rot, -omuz, n, out _, out _) > u + 0.8f) { omuz = -omuz; omuzT = Time.time + 0.7f; }
         omuzS = Mathf.MoveTowards(omuzS, omuz, dt * 5);
-        float sonuc = OmuzUz(mil, rot, omuzS, n, out ky, out k1);
+        float sonuc = OmuzUz(mil, rot, omuzS, n, out Vector3 yon, out _);
         // The camera pulls in at once when blocked but moves out at 5 m per second, so it never
         // sits inside geometry.
         kamU = sonuc < kamU ? sonuc : Mathf.MoveTowards(kamU, sonuc, dt * 5);
-        kamT.SetPositionAndRotation(mil + ky * kamU, rot);
+        kamT.SetPositionAndRotation(mil + yon * kamU, rot);
         kam.fieldOfView = Mathf.Lerp(58f, 40f, n) + kosK*3f - tepki * 0.4f;
         if (b.an.enabled && hizS < 5.6f) { egS = Mathf.Lerp(egS, Mathf.Clamp(bakY, -40f, 30f) * 0.8f, 1f - Mathf.Exp(-dt * 12f)); b.bel2.rotation = Quaternion.AngleAxis(egS, transform.right) * b.bel2.rotation; }
     }
@@ -757,7 +755,7 @@ public class SOyuncu : Birim
             var asker = h.collider.GetComponent<SAsker>();
             if (asker)
             {
-                if (!(asker.takim == takim) && asker.canli) { asker.Hasar(2.2f, transform.position, false); SArayuz.I.Vurus(!asker.canli); }
+                if (asker.takim != takim && asker.canli) { asker.Hasar(2.2f, transform.position, false); SArayuz.I.Vurus(!asker.canli); }
                 Efekt.I.Isabet(h.point, h.normal);
             }
             else if (h.normal.y > 0.6f) Efekt.I.ZeminIsabet(h.point);
@@ -829,7 +827,7 @@ public class SOyuncu : Birim
         // The push is horizontal, away from the source, or backward when the source is on top of
         // the player.
         itme = itme.sqrMagnitude > 0.01f ? itme.normalized : -transform.forward;
-        if (Bez.Ac(this, b.an, b.kalca, b.silahT, hiz * 0.6f, itme * S_AGIR + Vector3.up * 0.3f, false)) durumH = H_ol;
+        if (Bez.Ac(this, b.an, b.kalca, b.silahT, hiz * 0.6f, itme * 1.8f + Vector3.up * 0.3f, false)) durumH = H_ol;
         else Oyna(H_ol, 0.12f);
         var bas = transform.position + Vector3.up * 1.2f;
         // The death camera sits behind, right of and above the head, pulled in from walls to no
@@ -861,10 +859,10 @@ public class SOyuncu : Birim
     public bool TestNisan()
     {
         Birim h = null; float en = 90f * 90f;
-        var k = base.transform.position + Vector3.up * 1.62f;
+        var k = transform.position + Vector3.up * 1.62f;
         foreach (var d in Sehir.I.canli[1 - takim])
         {
-            float dd = (d.transform.position - base.transform.position).sqrMagnitude;
+            float dd = (d.transform.position - transform.position).sqrMagnitude;
             if (dd < en && !Physics.Linecast(k, d.Govde, 1)) { en = dd; h = d; }
         }
         if (h == null) return false;
@@ -877,10 +875,10 @@ public class SOyuncu : Birim
     public void TestNisanYumusak(float dt)
     {
         Birim h = null; float en = 80f * 80f;
-        var k = base.transform.position + Vector3.up * 1.62f;
+        var k = transform.position + Vector3.up * 1.62f;
         foreach (var d in Sehir.I.canli[1 - takim])
         {
-            float dd = (d.transform.position - base.transform.position).sqrMagnitude;
+            float dd = (d.transform.position - transform.position).sqrMagnitude;
             // The current target's squared distance is scaled by 0.45, so it looks about 67% as
             // far away. A new enemy must be clearly closer to steal focus.
             if (d == testHedef) dd *= 0.45f;
