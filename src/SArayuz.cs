@@ -542,14 +542,14 @@ public class SArayuz : MonoBehaviour
                 float uzak = Mathf.Sqrt((dx - 0.5f) * (dx - 0.5f) + (dy - 0.5f) * (dy - 0.5f)) * 2;
                 // Sampling inside a centred square of side min(width, height) crops the image to a
                 // square. For example, in a 200×100 image u spans only 0.25–0.75.
-                Color u = k.GetPixelBilinear(
+                Color renk = k.GetPixelBilinear(
                     0.5f + (dx - 0.5f) * en / k.width,
                     0.5f + (dy - 0.5f) * en / k.height);
                 // uzak is 1 on the circle's edge. Scaling by n/2 turns the last pixel inside the
                 // radius into a ramp: at n = 96 the alpha reaches 1 once uzak ≤ 1 − 1/48, i.e. one
                 // pixel in from the edge.
-                u.a = Mathf.Clamp01((1 - uzak) * n * 0.5f);
-                r[y * n + x] = u;
+                renk.a = Mathf.Clamp01((1 - uzak) * n * 0.5f);
+                r[y * n + x] = renk;
             }
         t.SetPixels(r);
         t.Apply(true);
@@ -715,12 +715,12 @@ public class SArayuz : MonoBehaviour
         // The spread is turned into a screen offset from the half field of view. For example, at
         // fov 60 and yayilma 0.02 the offset is 0.02 / 0.577 × 540 ≈ 18.7, so each arm sits about
         // 27.7 units out.
-        float aday = 9 + (cm ? o.yayilma / Mathf.Tan(cm.fieldOfView * 0.5f * Mathf.Deg2Rad) * 540 : 0);
+        float ara = 9 + (cm ? o.yayilma / Mathf.Tan(cm.fieldOfView * 0.5f * Mathf.Deg2Rad) * 540 : 0);
         for (int i = 0; i < 4; i++)
         {
             nisanC[i].gameObject.SetActive(nisanGoster);
             RectTransform rt = nisanC[i].rectTransform;
-            rt.anchoredPosition = i == 0 ? new Vector2(aday, 0) : i == 1 ? new Vector2(-aday, 0) : i == 2 ? new Vector2(0, aday) : new Vector2(0, -aday);
+            rt.anchoredPosition = i == 0 ? new Vector2(ara, 0) : i == 1 ? new Vector2(-ara, 0) : i == 2 ? new Vector2(0, ara) : new Vector2(0, -ara);
         }
 
         // The hit marker fades out over 0.25 s.
@@ -889,7 +889,7 @@ public class SArayuz : MonoBehaviour
             // 0 only.
             if (Time.time > b.etiketT)
             {
-                b.etiketT = Time.time + UnityEngine.Random.Range(0.3f, 0.5f);
+                b.etiketT = Time.time + Random.Range(0.3f, 0.5f);
                 b.etiketGor = !Physics.Linecast(ben, da, 1);
             }
             // The face disk appears only within 30 m and with a clear line of sight. A near but
