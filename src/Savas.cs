@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -145,7 +144,7 @@ public class Savas : MonoBehaviour
             // There are at most 8 tries, and each retry steps 0–1.6 m further back. A spot is
             // taken within √20 ≈ 4.5 m of a vehicle or √1.6 ≈ 1.26 m of a soldier. If every try
             // fails, the last candidate is used unchecked.
-            for (int tr2 = 0; tr2 < 8; tr2++)
+            for (int deneme = 0; deneme < 8; deneme++)
             {
                 bool dolu = false;
                 foreach (var b in canli[t])
@@ -200,11 +199,11 @@ public class Savas : MonoBehaviour
         int ben = uz ? kim.takim : 1 - olen.takim;
         if (olen.takim == ben) return;
         string res = uz && kim.resim.Length > 0 ? kim.resim : Olaylar.Resim(dil);
-        string kim2 = olen.takim == 0 ? "mavi" : "kırmızı";
+        string renk = olen.takim == 0 ? "mavi" : "kırmızı";
         if (olen.Arac)
         {
             string ad = olen.tur == Tur.Tank ? "tankı" : olen.tur == Tur.Helikopter ? "helikopteri" : "zırhlı aracı";
-            Arayuz.I.An(dil, res, ben, kim2 + " " + ad + " vurdu", true);
+            Arayuz.I.An(dil, res, ben, renk + " " + ad + " vurdu", true);
             return;
         }
         // Infantry kills are counted per announced name and cleared each round. Only the 5th,
@@ -359,7 +358,7 @@ public class Savas : MonoBehaviour
         System.Array.Clear(siperDolu, 0, siperDolu.Length);
         // Kalan fırlatılmış nesneleri temizle
         foreach (var f in FindObjectsByType<Firla>(FindObjectsSortMode.None))
-            Object.Destroy(f.gameObject);
+            Destroy(f.gameObject);
         Olaylar.TurTemizle();
         anSay.Clear();
         Arayuz.I.AnTemizle();
