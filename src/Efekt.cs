@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -282,15 +281,15 @@ public class Efekt : MonoBehaviour
     // — Havai fişek: yukarı fırlar, renkli ışık ve iz bırakır —
     public void Fisek(Vector3 p, int takim, float gecik)
     {
-        var light = new GameObject("fisek").AddComponent<Light>();
-        light.transform.SetParent(transform); light.type = LightType.Point; light.shadows = LightShadows.None;
+        var l = new GameObject("fisek").AddComponent<Light>();
+        l.transform.SetParent(transform); l.type = LightType.Point; l.shadows = LightShadows.None;
         // takim indexes FISEK, and TakimDumani's value indexes TDUMAN, so only 0–2 are valid. Any
         // other value throws.
-        light.range = 46; light.intensity = 0; light.color = FISEK[takim];
+        l.range = 46; l.intensity = 0; l.color = FISEK[takim];
         fisekler.Add(new FisekU {
             p = p,
             v = new Vector3(Random.Range(-3f, 3f), Random.Range(17.5f, 21f), Random.Range(-1f, 4f)),
-            takim = takim, gecik = gecik, l = light
+            takim = takim, gecik = gecik, l = l
         });
     }
 
@@ -302,7 +301,7 @@ public class Efekt : MonoBehaviour
 
     void Kutlama(float dt)
     {
-        const float g = 19f, atext = 1.1f;
+        const float g = 19f, inis = 1.1f;
         // The list is walked backwards so that RemoveAt does not skip the next element.
         for (int i = fisekler.Count - 1; i >= 0; i--)
         {
@@ -318,7 +317,7 @@ public class Efekt : MonoBehaviour
             s.t += dt; s.cik -= dt;
             // Vertical speed heads toward a -1.1 sink rate. It drops by 19/s while rising and
             // changes by only 4/s after that. A 19 launch speed therefore stalls after about 1 s.
-            s.v.y = Mathf.MoveTowards(s.v.y, -atext, dt * (s.v.y > 0 ? g : 4f));
+            s.v.y = Mathf.MoveTowards(s.v.y, -inis, dt * (s.v.y > 0 ? g : 4f));
             s.v.x *= 1 - dt * 0.6f;
             s.p += s.v * dt;
             var c = FISEK[s.takim];
@@ -625,7 +624,7 @@ public class Efekt : MonoBehaviour
     {
         // For b = 1: sc = 0.84, light range 19, peak 34.
         float sc = 0.5f + b * 0.34f;
-        Parla(p + Vector3.up * (1.6f), 0.3f, 12 + 7 * b, 34 * b);
+        Parla(p + Vector3.up * 1.6f, 0.3f, 12 + 7 * b, 34 * b);
         E(isilti, p + Vector3.up * 0.8f, Vector3.zero, 6f * b, 0.1f, new Color(1f, 0.62f, 0.26f, 0.45f));
         // Airborne blasts are pushed down by 0.6 × sc. Ground blasts stay at p.
         float az = yere ? 0 : -0.6f * sc;
