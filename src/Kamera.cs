@@ -151,8 +151,8 @@ public class Kamera : MonoBehaviour
         // A house collapse never interrupts a running or closing shot and needs 4 s since the last
         // one.
         if (sabit || plan == 4 || AnaOran < 0.745f || Time.time - sonPlan < 4f || plan != 0) return false;
-        float év = m.z - 15f, tx = Mathf.LerpUnclamped(Dunya.Yol(év), m.x, -0.12f);
-        pP = Dunya.Yere(tx, év, 7.2f); pB = m + Vector3.up * 0.6f; pV = new Vector3(0f, 0.25f, 0.55f); bV = Vector3.zero; yfP = 39f;
+        float tz = m.z - 15f, tx = Mathf.LerpUnclamped(Dunya.Yol(tz), m.x, -0.12f);
+        pP = Dunya.Yere(tx, tz, 7.2f); pB = m + Vector3.up * 0.6f; pV = new Vector3(0f, 0.25f, 0.55f); bV = Vector3.zero; yfP = 39f;
         // Positions are set above, so Baslat is used rather than Plan.
         Baslat(6, 5.4f); return true;
     }
@@ -362,8 +362,8 @@ public class Kamera : MonoBehaviour
                 // With a subject, a Vucut soldier within about 2.45 of it also rejects the shot.
                 if (konu) { d = b.transform.position - konu.transform.position; d.y = 0; if (d.sqrMagnitude < 6f) return false; }
             }
-        foreach (var key in Savas.I.canli)
-            foreach (var b in key)
+        foreach (var liste in Savas.I.canli)
+            foreach (var b in liste)
                 if (b != konu)
                 {   // araçlar için daha geniş pay
                     Vector3 d = b.transform.position - p; d.y = 0;
@@ -377,8 +377,8 @@ public class Kamera : MonoBehaviour
     {
         // a and b must be different points; len is the segment length and d its unit direction.
         Vector3 d = b - a; float len = d.magnitude; d /= len;
-        foreach (var key in Savas.I.canli)
-            foreach (var b2 in key)
+        foreach (var liste in Savas.I.canli)
+            foreach (var b2 in liste)
             {
                 if (b2 == konu || b2.Arac) continue;
                 // Each unit is tested at a point 1 above its origin.
@@ -480,8 +480,8 @@ public class Kamera : MonoBehaviour
             }
             else
             {
-                float ad = (plan == 5 || plan == 4) ? elapsed : elapsed * 0.35f;   // drone ve kapanış planı tam hızla kayar
-                hP = pP + pV * ad; hB = pB + bV * ad; hf = yfP;
+                float kay = (plan == 5 || plan == 4) ? elapsed : elapsed * 0.35f;   // drone ve kapanış planı tam hızla kayar
+                hP = pP + pV * kay; hB = pB + bV * kay; hf = yfP;
                 // On a collision the shot ends and this frame already shows the wide view.
                 if (plan == 6 && YakinVar(hP)) { planT = 0f; hP = anaP; hB = anaB; hf = 33f; }
             }
