@@ -27,7 +27,7 @@ public class KaraAraci : Birim
         float en = 99f; Birim eng = null;
         foreach (Birim b in Savas.I.araclar)
         {
-            if (b == (Birim)this || !b || b is Helikopter) continue;
+            if (b == this || !b || b is Helikopter) continue;
             Vector3 bp = b.transform.position;
             // Scaled by Yon so positive means ahead in the direction of travel; only vehicles from
             // 3 behind to 17 ahead count.
@@ -53,7 +53,7 @@ public class KaraAraci : Birim
             bool bos = true;
             foreach (Birim o in Savas.I.araclar)
             {
-                if (o == (Birim)this || o == eng || !o || o is Helikopter) continue;
+                if (o == this || o == eng || !o || o is Helikopter) continue;
                 Vector3 op = o.transform.position; float dz = (op.z - z) * Yon;
                 // A lane counts as free only if no other ground vehicle is within 3.95 of it, from
                 // 5 behind to 20 ahead.
@@ -132,16 +132,16 @@ public class KaraAraci : Birim
 
         // İLERLEME: cepheye yaklaştıkça yavaşlar
         float G = Savas.I.F;
-        bool sucul = omur <= 0f;
+        bool cekil = omur <= 0f;
         // Advancing vehicles stop 7.5 (tank) or 9.5 short of the front; retreating ones head to 80
         // behind it.
-        float cephe = sucul ? G - Yon * 80f : (G - Yon * (tur == Tur.Tank ? 7.5f : 9.5f));
+        float cephe = cekil ? G - Yon * 80f : (G - Yon * (tur == Tur.Tank ? 7.5f : 9.5f));
         float m = (cephe - z) * Yon;
         // The target speed is 0.8 per unit of distance: 5 units from the stop point gives 4. It
         // goes negative when the vehicle has overshot, so it backs up.
-        float ist = Mathf.Clamp(m * 0.8f, -4.5f, sucul ? 6f : 6.5f);
-        bool hiperde = Savas.I.kazanan >= 0;
-        if (Mathf.Abs(m) < 0.7f || hiperde) ist = 0f;   // cepheye gelmiş ya da savaş bitmiş: dursun
+        float ist = Mathf.Clamp(m * 0.8f, -4.5f, cekil ? 6f : 6.5f);
+        bool bitti = Savas.I.kazanan >= 0;
+        if (Mathf.Abs(m) < 0.7f || bitti) ist = 0f;   // cepheye gelmiş ya da savaş bitmiş: dursun
         ist = Engel(ist);
         // Yumuşak hızlanma ve frenleme.
         hiz = Mathf.MoveTowards(hiz, ist, dt * 3.2f);
@@ -188,7 +188,7 @@ public class KaraAraci : Birim
         if (motor) motor.pitch = Mathf.Lerp(motor.pitch, (tur == Tur.Tank ? 0.75f : 1f) + Mathf.Abs(hiz) * 0.05f, dt * 3f);
 
         // A retreating vehicle is removed once it is more than 72 from the front.
-        if (sucul && Mathf.Abs(G - z) > 72f) { canli = false; Savas.I.Cikar(this); Destroy(gameObject); return; }
+        if (cekil && Mathf.Abs(G - z) > 72f) { canli = false; Savas.I.Cikar(this); Destroy(gameObject); return; }
 
         // HEDEF + KULE DÖNÜŞÜ (tankın kulesi daha yavaş döner)
         hedefT -= dt;
@@ -213,7 +213,7 @@ public class KaraAraci : Birim
         }
 
         // Fire only when the turret is within 5° of the target.
-        if (hedef == null || sucul || Savas.I.kazanan >= 0 || Mathf.Abs(Mathf.DeltaAngle(kuleYon, hedefAci)) > 5f) return;
+        if (hedef == null || cekil || Savas.I.kazanan >= 0 || Mathf.Abs(Mathf.DeltaAngle(kuleYon, hedefAci)) > 5f) return;
 
         atisT -= dt; makT -= dt;
         if (tur == Tur.Tank && atisT <= 0f)
@@ -391,18 +391,18 @@ public class Helikopter : Birim
 
         omur -= dt;                                     // ömrü bitince sahneden çekilir
         float G = Savas.I.F;
-        bool sucul = omur <= 0f;
+        bool cekil = omur <= 0f;
         float ilerleme = Mathf.Sin(t * 0.33f + yanX * 3f) * 1.6f;
         float yanalim = Mathf.Sin(t * 0.22f) * 1.2f;
         float cepheg = takim == 0 ? 2.5f + yanalim : 8.5f + yanalim;
-        Vector3 hedefPos = sucul
+        Vector3 hedefPos = cekil
             ? new Vector3(yanX * 60f, 46f, G - Yon * 170f)
             : new Vector3(Dunya.Yol(G) + ilerleme + yanX * 6f, 4.9f + Mathf.Sin(t * 0.5f) * 0.45f, G - Yon * cepheg);
         // Ana uçuş: cephenin gerisinde alçak hover + sağa-sola salınma.
         Vector3 fark = hedefPos - yer;
         // Velocity seeks 0.55 × the offset, capped at 21 (24 when retreating), and changes at most
         // 9 per second.
-        Vector3 hedefHiz = Vector3.ClampMagnitude(fark * 0.55f, sucul ? 24f : 21f);
+        Vector3 hedefHiz = Vector3.ClampMagnitude(fark * 0.55f, cekil ? 24f : 21f);
         hizV = Vector3.MoveTowards(hizV, hedefHiz, dt * 9.0f);
         yer += hizV * dt;
 
@@ -411,12 +411,12 @@ public class Helikopter : Birim
         float hedefY = takim == 0 ? 0f : 180f;
         // It faces the target only when within 25 of its station, and otherwise faces its team's
         // direction.
-        if (hedef != null && !sucul && fark.magnitude < 25f)
+        if (hedef != null && !cekil && fark.magnitude < 25f)
         {
             Vector3 d = hedef.transform.position - yer;
             hedefY = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
         }
-        else if (sucul)
+        else if (cekil)
         {
             hedefY = Mathf.Atan2(hizV.x, hizV.z) * Mathf.Rad2Deg;
         }
@@ -436,7 +436,7 @@ public class Helikopter : Birim
 
         if (Savas.I.kazanan >= 0) return;
 
-        if (sucul)
+        if (cekil)
         {
             // Removed when within 8 of the exit point, or after 70 s in any case.
             if ((yer - hedefPos).magnitude < 8f || t > 70f) { canli = false; Savas.I.Cikar(this); Destroy(gameObject); }
@@ -498,7 +498,7 @@ public class Gradyan : BaseMeshEffect
         v.Clear(); vh.GetUIVertexStream(v);
         if (v.Count == 0) return;
         float min = float.MaxValue, max = float.MinValue;
-        foreach (var u in v) { var ver = u; if (ver.position.y < min) min = ver.position.y; if (ver.position.y > max) max = ver.position.y; }
+        foreach (var ver in v) { if (ver.position.y < min) min = ver.position.y; if (ver.position.y > max) max = ver.position.y; }
         for (int i = 0; i < v.Count; i++)
         {
             var ver = v[i];
