@@ -104,8 +104,8 @@ public class Asker:Birim{
    tur=t;
    isim=ad??"";isimT=0f;
    canli=true;
-   // default(Tur) gets 4.2 health.
-   canTam=t==Tur.Makineli?6.5f:t==default(Tur)?4.2f:5f;dogusT=Time.time;can=canTam;
+   // Piyade, the default Tur, gets 4.2 health.
+   canTam=t==Tur.Makineli?6.5f:t==Tur.Piyade?4.2f:5f;dogusT=Time.time;can=canTam;
    x=yer.x;z=yer.z;d=D.Kos;
    hedef=null;hedefT=0;gorusT=0;gorus=false;
    // Random fire delay and ammo keep soldiers spawned together from acting in step.
@@ -140,23 +140,23 @@ public class Asker:Birim{
   void HedefSec(bool ilk)
   {float ro=Savas.I.F;
    float iz=tur==Tur.Keskin?Random.Range(11f,18f):tur==Tur.Roketci?Random.Range(5f,12f):tur==Tur.Makineli?Random.Range(4f,10f):Random.Range(2.2f,11f);
-   float ax=ro-Yon*iz;
-   float ex=Dunya.Yol(ax)+Savas.KoridorX(ref yanal,ilk,ax);
+   float hz=ro-Yon*iz;
+   float hx=Dunya.Yol(hz)+Savas.KoridorX(ref yanal,ilk,hz);
    siperli=false;siperH=0;
-   var su=Dunya.I.siperler;float eb=64;int bi=-1;
-   for(int i=0;i<su.Count;i++){var sp=su[i];if(sp.yok||sp.yon*Yon<0)continue;
+   var siperler=Dunya.I.siperler;float eb=64;int bi=-1;
+   for(int i=0;i<siperler.Count;i++){var sp=siperler[i];if(sp.yok||sp.yon*Yon<0)continue;
      float m=(ro-sp.p.z)*Yon;if(m<1.2f||m>(tur==Tur.Keskin?20:13.5f)||Savas.I.siperDolu[i])continue;
      if(tur==Tur.Roketci&&sp.h>0.78f)continue;
      if(Mathf.Abs(sp.p.x-Dunya.Yol(sp.p.z))>Savas.Genislik(sp.p.z)+1.5f)continue;
      // Depth offset is weighted by 0.7, so cover along the corridor is preferred to cover
      // sideways. dx=4, dz=6 gives 16+25.2=41.2, under the 64 limit.
-     float dx=sp.p.x-ex,dz=sp.p.z-ax;float dd=dx*dx+dz*dz*0.7f;
+     float dx=sp.p.x-hx,dz=sp.p.z-hz;float dd=dx*dx+dz*dz*0.7f;
      if(dd<eb&&!YerDolu(sp.p,1.05f)){eb=dd;bi=i;}}
    // The old cover is released before a new one is claimed, so a soldier never holds two.
    Birak();
    if(bi>=0&&Random.value<0.85f)
-   {siperNo=bi;Savas.I.siperDolu[bi]=true;hedefYer=su[bi].p;siperli=true;siperH=su[bi].h;}
-   else{float bx=ex,bz=ax;
+   {siperNo=bi;Savas.I.siperDolu[bi]=true;hedefYer=siperler[bi].p;siperli=true;siperH=siperler[bi].h;}
+   else{float bx=hx,bz=hz;
      // Up to 9 samples. If none is free, the last resampled point is used unchecked, then pushed
      // out of obstacles.
      for(int k=0;k<9;k++){if(Harita.Acik(bx,bz)&&!YerDolu(new Vector3(bx,0,bz),1.5f))break;
@@ -175,9 +175,9 @@ public class Asker:Birim{
      Vector2 cur=a;
      int n=len>30?2:1;
      bool ilerledi=true;
-     for(int ax=1;ax<=n&&ilerledi;ax++){ilerledi=false;
-       for(int tr=0;tr<4;tr++){
-         float t=(ax-0.5f+Random.Range(-.12f,.18f))/n*(n==1?.95f:1);
+     for(int i=1;i<=n&&ilerledi;i++){ilerledi=false;
+       for(int k=0;k<4;k++){
+         float t=(i-0.5f+Random.Range(-.12f,.18f))/n*(n==1?.95f:1);
          float zz=Mathf.Lerp(a.y,b.y,t);
          // The lateral offset stays 1.3 m inside the corridor edge.
          float xx=Dunya.Yol(zz)+Mathf.Clamp(ti+Random.Range(-.22f,.22f),-1,1)*(Dunya.Genislik(zz)-1.3f);
@@ -193,7 +193,7 @@ public class Asker:Birim{
   bool YerDolu(Vector3 p,float r)
   {var lar=Savas.I.canli[takim];r*=r;
    for(int i=0;i<lar.Count;i++)
-   {if(lar[i]==(Birim)this)continue;
+   {if(lar[i]==this)continue;
      // Teammates are compared by destination, not current position, so two soldiers are not sent
      // to the same spot.
      if(lar[i] is Asker ou&&ou.d!=D.Ol){float dx=ou.hedefYer.x-p.x,dz=ou.hedefYer.z-p.z;if(dx*dx+dz*dz<r)return true;}}
@@ -390,7 +390,7 @@ public class Asker:Birim{
    {var b=hedef.Govde-(transform.position+Vector3.up*Goz);
      ih=Mathf.Atan2(b.x,b.z)*Mathf.Rad2Deg;
      // Horizontal distance is floored at 1 m so the pitch angle stays bounded at close range.
-     float _az=Mathf.Max(1f,new Vector2(b.x,b.z).magnitude);bakY=b.y;fark=_az;}
+     fark=Mathf.Max(1f,new Vector2(b.x,b.z).magnitude);bakY=b.y;}
    float ah=Mathf.DeltaAngle(yon,ih);
    // Prone soldiers re-face beyond 20°, others beyond 40°. Smaller errors are covered by the spine
    // twist.
@@ -426,11 +426,11 @@ public class Asker:Birim{
   /// </summary>
   void LateUpdate()
   {if(!canli||d==D.Ol||!an.enabled)return;
-   float ddt=Time.deltaTime;if(ddt<=0)return;
-   bukS=Mathf.SmoothDampAngle(bukS,bukIste,ref bukH,.13f,320,ddt);
-   egS=Mathf.SmoothDamp(egS,egIste,ref egH,.14f,200,ddt);
+   float dt=Time.deltaTime;if(dt<=0)return;
+   bukS=Mathf.SmoothDampAngle(bukS,bukIste,ref bukH,.13f,320,dt);
+   egS=Mathf.SmoothDamp(egS,egIste,ref egH,.14f,200,dt);
    if(Mathf.Abs(bukS)<.15f&&Mathf.Abs(egS)<.15f)return;
-   bool det=false;for(int k=0;k<3;k++)if(kaplama[k].isVisible){det=true;break;}if(!det)return;
+   bool gorunur=false;for(int k=0;k<3;k++)if(kaplama[k].isVisible){gorunur=true;break;}if(!gorunur)return;
    bel1.rotation=Quaternion.AngleAxis(bukS*.45f,Vector3.up)*bel1.rotation;
    // The yaw is split between two spine bones, 45% and 55%. The pitch axis is the body's right
    // turned by that yaw.
@@ -485,12 +485,12 @@ public class Asker:Birim{
    // Only a running soldier carries his momentum into the ragdoll.
    var v3=d==D.Kos?new Vector3(v.x,0,v.y):Vector3.zero;
    d=D.Ol;
-   var vur=transform.position-kaynakYer;vur.y=0;float vm0=vur.magnitude;
+   var vur=transform.position-kaynakYer;vur.y=0;float uz=vur.magnitude;
    // With no horizontal offset from the source, the body is pushed backward.
    vur=vur.sqrMagnitude>.01f?vur.normalized:-transform.forward;
    // Blast impulse shrinks with distance. At 2 m it is about 4.9 outward and 4.1 up. If Bez.Ac
    // takes over, durumH is only marked, since no clip should play.
-   if(Bez.Ac(this,an,kalca,silahT,v3*.8f,patlama?vur*Mathf.Clamp(6.5f-vm0*.8f,1.5f,5.5f)+Vector3.up*Mathf.Clamp(5.5f-vm0*.7f,1.2f,4.8f)
+   if(Bez.Ac(this,an,kalca,silahT,v3*.8f,patlama?vur*Mathf.Clamp(6.5f-uz*.8f,1.5f,5.5f)+Vector3.up*Mathf.Clamp(5.5f-uz*.7f,1.2f,4.8f)
      :vur*1.8f+Vector3.up*0.3f,patlama))
      durumH=H_ol;else Oyna(H_ol,.12f);
    Savas.I.Oldu(this);
