@@ -79,7 +79,7 @@ public class Oyun : MonoBehaviour
     IEnumerator SecimTest(ModSecim ms)
     {
         // By default, output goes two levels above the data folder.
-        string cik = Oyun.Arg("-cikti") ?? Path.Combine(Application.dataPath, "..", "..", "Kayit", "test");
+        string cik = Arg("-cikti") ?? Path.Combine(Application.dataPath, "..", "..", "Kayit", "test");
         Directory.CreateDirectory(cik);
         yield return new WaitForSecondsRealtime(1.2f);
         ScreenCapture.CaptureScreenshot(Path.Combine(cik, "modsec.png"));
@@ -113,10 +113,10 @@ public class Oyun : MonoBehaviour
         new GameObject("Kamera").AddComponent<Kamera>();
         new GameObject("Yikim").AddComponent<Yikim>();
         new GameObject("Cevre").AddComponent<Cevre>();
-        Dunya d2 = new GameObject("Dunya").AddComponent<Dunya>();
+        Dunya dunya = new GameObject("Dunya").AddComponent<Dunya>();
         new GameObject("Efekt").AddComponent<Efekt>().Kur();
         new GameObject("Ses").AddComponent<Ses>().Kur();
-        d2.Kur();
+        dunya.Kur();
         new GameObject("Savas").AddComponent<Savas>().Kur();
         new GameObject("Arayuz").AddComponent<Arayuz>().Kur();
         new GameObject("Baglanti").AddComponent<Baglanti>();
@@ -267,12 +267,12 @@ public class Oyun : MonoBehaviour
         if (cH < 400) return;
         // On a 1080-high display this gives 864 high and 1536 wide. If that is wider than 94% of
         // the display width, the height is recomputed from the width.
-        int I = Mathf.RoundToInt(cH * 0.8f);
-        int k = Mathf.RoundToInt(I * 16f / 9f);
-        if (k > cW * 0.94f) { k = Mathf.RoundToInt(cW * 0.94f); I = Mathf.RoundToInt(k * 9f / 16f); }
-        k -= k % 2; I -= I % 2;
-        Screen.SetResolution(k, I, FullScreenMode.Windowed);
-        Debug.Log("PENCERE (sehir) " + k + "x" + I);
+        int h = Mathf.RoundToInt(cH * 0.8f);
+        int w = Mathf.RoundToInt(h * 16f / 9f);
+        if (w > cW * 0.94f) { w = Mathf.RoundToInt(cW * 0.94f); h = Mathf.RoundToInt(w * 9f / 16f); }
+        w -= w % 2; h -= h % 2;
+        Screen.SetResolution(w, h, FullScreenMode.Windowed);
+        Debug.Log("PENCERE (sehir) " + w + "x" + h);
     }
 
     // Pencere 9:16'ya zorlanır
@@ -316,18 +316,32 @@ public class Oyun : MonoBehaviour
     /// <summary>
     /// Nothing runs before a mode is chosen. City mode never enforces the window shape.
     /// </summary>
-    private void Update(){if(mod < 0) return;if(mod == 1){if(!test || Arg("-oto") != null) OtoOlcek();if(Sehir.I && Sehir.I.basladi){if(Baglanti.I==null||Baglanti.I.YerelDemo)Demo.Kare(Time.deltaTime);}return;}KoyKare();}
+    private void Update()
+    {
+        if (mod < 0) return;
+        if (mod == 1)
+        {
+            if (!test || Arg("-oto") != null) OtoOlcek();
+            if (Sehir.I && Sehir.I.basladi)
+            {
+                if (Baglanti.I == null || Baglanti.I.YerelDemo) Demo.Kare(Time.deltaTime);
+            }
+            return;
+        }
+        KoyKare();
+    }
     void KoyKare()
     {
         if (!test) PencereKare();
         if (!test || Arg("-oto") != null) OtoOlcek();
         if (Savas.I.basladi && !Sinema.acik)
-        if (Baglanti.I == null || Baglanti.I.YerelDemo) Demo.Kare(Time.deltaTime); }
+            if (Baglanti.I == null || Baglanti.I.YerelDemo) Demo.Kare(Time.deltaTime);
+    }
 
 
     public static bool cesetYok;
 
-        // ---------------- FPS-ÖLÇÜM ----------------
+    // ---------------- FPS-ÖLÇÜM ----------------
     const int KARE = 200000;
     float[] kare = new float[KARE];
     int kn;
@@ -346,7 +360,7 @@ public class Oyun : MonoBehaviour
         if (Arg("-tema") != null) Dunya.I.Tema(int.Parse(Arg("-tema")));
         yield return new WaitForSecondsRealtime(1.5f);
         if (menuKare) { ScreenCapture.CaptureScreenshot(Path.Combine(cik, "menu.png")); yield return new WaitForSecondsRealtime(0.5f); }
-        SesKayit sk0 = Arg("-seskayit") != null ? Kamera.I.gameObject.AddComponent<SesKayit>() : null;
+        SesKayit kayit = Arg("-seskayit") != null ? Kamera.I.gameObject.AddComponent<SesKayit>() : null;
 
         // Poz modu: animasyonları yan yana dizip tek kare yakalar
         string poz = Arg("-poz");
@@ -388,7 +402,7 @@ public class Oyun : MonoBehaviour
         // Başlangıç destek (test): -asker adet, -askerad ad (yok=boş)
         for (int s = 0; s < 2; s++)
             Savas.I.Destek(s, Tur.Piyade, int.Parse(Arg("-asker") ?? "26"),
-                Oyun.Arg("-askerad") == "yok" ? "" : (Oyun.Arg("-askerad") ?? "Deneme"));
+                Arg("-askerad") == "yok" ? "" : (Arg("-askerad") ?? "Deneme"));
         if (Arg("-olay") != null) StartCoroutine(Ozel(Arg("-olay")));
         cesetYok = Arg("-ceset") == "0";
 
@@ -404,7 +418,7 @@ public class Oyun : MonoBehaviour
         float b = Time.realtimeSinceStartup, sk = ara;
         int n = 0;
         // The first screenshot comes at ara seconds, plus -bas if given.
-        sk += (Arg("-bas") != null ? float.Parse(Arg("-bas"), System.Globalization.CultureInfo.InvariantCulture) : 0f);
+        sk += Arg("-bas") != null ? float.Parse(Arg("-bas"), System.Globalization.CultureInfo.InvariantCulture) : 0f;
         while (Time.realtimeSinceStartup - b < sure)
         {
             if (izT >= 0 && (Kamera.I.izleTest == null || !Kamera.I.izleTest.canli))
@@ -438,7 +452,7 @@ public class Oyun : MonoBehaviour
                 yield return null; yield return null;
             }
         }
-        if (sk0) sk0.Yaz(Path.Combine(cik, "ses.wav"));
+        if (kayit) kayit.Yaz(Path.Combine(cik, "ses.wav"));
         // Sorted ascending, so with 1000 samples index 950 is where the slowest 5% begins.
         System.Array.Sort(kare, 0, kn);
         float toplam = 0;
@@ -478,15 +492,15 @@ public class Oyun : MonoBehaviour
             }
             else
             {
-                int teslimat = int.Parse(q[1]);
+                int takim = int.Parse(q[1]);
                 // When there is no fifth field, the default name depends on the team index.
-                string nm = q.Length > 4 ? q[4] : (teslimat == 0 ? "Elif" : "Mert");
+                string nm = q.Length > 4 ? q[4] : (takim == 0 ? "Elif" : "Mert");
                 // The id joins team and name, so the same name on two teams gives two ids.
-                string id = "t" + teslimat + nm;
+                string id = "t" + takim + nm;
                 foreach (Olaylar.Satir r in Olaylar.TABLO)
                     if (r.e.ToString() == q[2])
                     {
-                        Olaylar.takim[id] = teslimat;
+                        Olaylar.takim[id] = takim;
                         Olaylar.Hediye(id, nm, r.hediye, q.Length > 3 ? int.Parse(q[3]) : 1, r.jeton);
                     }
             }
