@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
-using UnityEngine.Rendering;
 using Task = System.Threading.Tasks.Task;
 
 /// <summary>
@@ -169,12 +168,12 @@ public class IsikHacmi : MonoBehaviour
             }
         // Kutular ve taçlar: 4 m'lik hücrelerde ızgara yürüyüşü, kutular kendi yerel eksenlerinde kırpılır
         float fx = (o.x - GX) / GA, fz = (o.z - GZ) / GA;
-        int ix = (int)System.Math.Floor(fx), iz = (int)System.Math.Floor(fz);
+        int ix = (int)Math.Floor(fx), iz = (int)Math.Floor(fz);
         int sx = d.x > 0 ? 1 : -1, sz = d.z > 0 ? 1 : -1;
-        float tx = System.Math.Abs(d.x) < 1e-5f ? 1e9f : 1f / System.Math.Abs(d.x), tz0 = System.Math.Abs(d.z) < 1e-5f ? 1e9f : 1f / System.Math.Abs(d.z);
+        float tx = Math.Abs(d.x) < 1e-5f ? 1e9f : 1f / Math.Abs(d.x), tz = Math.Abs(d.z) < 1e-5f ? 1e9f : 1f / Math.Abs(d.z);
         float tMx = (d.x > 0 ? ix + 1 - fx : fx - ix) * GA * tx;
-        float tMz = (d.z > 0 ? iz + 1 - fz : fz - iz) * GA * tz0;
-        float dx = GA * tx, dz = GA * tz0;
+        float tMz = (d.z > 0 ? iz + 1 - fz : fz - iz) * GA * tz;
+        float dx = GA * tx, dz = GA * tz;
         float bas = 0;
         for (int a = 0; a < 64; a++)
         {
@@ -199,7 +198,7 @@ public class IsikHacmi : MonoBehaviour
                         float p = e == 0 ? u : e == 1 ? o.y - (q.y0 + q.y1) * 0.5f : v;
                         float dd = e == 0 ? du : e == 1 ? d.y : dv;
                         float s = e == 0 ? q.a : e == 1 ? (q.y1 - q.y0) * 0.5f : q.b;
-                        if (System.Math.Abs(dd) < 1e-6f) { if (System.Math.Abs(p) > s) { kas = true; break; } continue; }
+                        if (Math.Abs(dd) < 1e-6f) { if (Math.Abs(p) > s) { kas = true; break; } continue; }
                         float t1 = (-s - p) / dd, t2 = (s - p) / dd, sign = -1;
                         if (t1 > t2) { float tmp = t1; t1 = t2; t2 = tmp; sign = 1; }
                         // ncik is -1 when the ray enters from the slab's negative side, so the
@@ -228,10 +227,10 @@ public class IsikHacmi : MonoBehaviour
                     float proj = w.x * d.x + w.y * d.y + w.z * d.z;
                     // A crown listed in several cells counts once, in the cell where the ray passes
                     // nearest its centre.
-                    if (proj < bas || proj >= System.Math.Min(tMx, tMz)) continue;
+                    if (proj < bas || proj >= Math.Min(tMx, tMz)) continue;
                     float q2 = w.sqrMagnitude - proj * proj, r2 = q.r * q.r;
                     if (q2 > r2 || proj > t) continue;
-                    float h2 = (float)System.Math.Sqrt(r2 - q2);
+                    float h2 = (float)Math.Sqrt(r2 - q2);
                     // taç: kısmi geçirgen; zayıflama kesişim derinliğiyle orantılı
                     gec *= 1f - (1f - q.gec) * (h2 / q.r) * 0.6f;
                 }
@@ -263,9 +262,9 @@ public class IsikHacmi : MonoBehaviour
         int N = NX * NY * NZ;
         var R = new Vector4[N]; var G = new Vector4[N]; var B = new Vector4[N];
         var gecerli = new bool[N];
-        var serf = new System.Threading.Tasks.ParallelOptions
+        var ayar = new System.Threading.Tasks.ParallelOptions
             { MaxDegreeOfParallelism = Math.Max(2, Environment.ProcessorCount - 2), CancellationToken = tok };
-        System.Threading.Tasks.Parallel.For(0, NZ, serf, k =>
+        System.Threading.Tasks.Parallel.For(0, NZ, ayar, k =>
         {
             for (int j = 0; j < NY; j++)
             for (int i = 0; i < NX; i++)
@@ -305,10 +304,9 @@ public class IsikHacmi : MonoBehaviour
                     var p = o + d * t + n * 0.06f;                  // çarpanın dışı
                     float ne = Vector3.Dot(n, T.gunesYon);
                     Vector3 geb;
-                    float teg; Vector3 nse, np;
                     // Sun shadow rays are cast only from faces that point toward the sun. Crown
                     // transmission ggg dims the sun.
-                    if (ne > 0 && Isin(p, T.gunesYon, 60f, out teg, out nse, out np, out float ggg) == 0)
+                    if (ne > 0 && Isin(p, T.gunesYon, 60f, out _, out _, out _, out float ggg) == 0)
                         geb = T.gunes * (ne * ggg); else geb = new Vector3();
                     var cf = Vector3.Scale(sr, Sh(T.sh, n) * 0.62f + geb) * geca;
                     // The fraction of a ray blocked by crowns adds a tinted term from the sky
@@ -325,9 +323,9 @@ public class IsikHacmi : MonoBehaviour
             }
         });
         // Geçersiz hücreler komşu geçerli hücrelerin ortalamasını alır (en çok 4 tur)
-        for (int anim = 0; anim < 4; anim++)
+        for (int tur = 0; tur < 4; tur++)
         {
-            var add = new List<int>();
+            var eklenen = new List<int>();
             for (int k = 0; k < NZ; k++) for (int j = 0; j < NY; j++) for (int i = 0; i < NX; i++)
             {
                 int id = (k * NY + j) * NX + i;
@@ -342,10 +340,10 @@ public class IsikHacmi : MonoBehaviour
                     if (!gecerli[nq]) continue;
                     sr += R[nq]; sg += G[nq]; sb += B[nq]; ns++;
                 }
-                if (ns > 0) { R[id] = sr / ns; G[id] = sg / ns; B[id] = sb / ns; add.Add(id); }
+                if (ns > 0) { R[id] = sr / ns; G[id] = sg / ns; B[id] = sb / ns; eklenen.Add(id); }
             }
-            foreach (int id in add) gecerli[id] = true;
-            if (add.Count == 0) break;
+            foreach (int id in eklenen) gecerli[id] = true;
+            if (eklenen.Count == 0) break;
         }
         // veri is assigned last, and Update uses it only after hazir is set.
         T.veri = new[] { R, G, B };
