@@ -145,10 +145,10 @@ public class Sinema : MonoBehaviour {
       // t counts recorded time, 1/fps per saved frame, whatever timeScale is. So sure=3 at fps=60
       // always gives 180 frames; yavas only changes how much simulation passes per frame.
       while (t < p.sure) {
-      Time.timeScale = Hiz(p, t);
-      // Set before the event fires, so sounds it starts are logged against the frame about to be
-      // saved.
-      planKare = kare;
+        Time.timeScale = Hiz(p, t);
+        // Set before the event fires, so sounds it starts are logged against the frame about to be
+        // saved.
+        planKare = kare;
         if (!olayYapildi && p.olay.Length > 0) {
           string[] oy = p.olay.Split('@');
           float zaman = oy.Length > 1 ? F(oy[1]) : 0;
@@ -241,7 +241,6 @@ public class Sinema : MonoBehaviour {
 
   void Olay(string o) {
     Savas s = Savas.I;
-    float zf = s.F;
     if (o == "jet0") JetGecis.Baslat(0, false, "Deneme");
     else if (o == "jet1") JetGecis.Baslat(1, false, "Deneme");
     else if (o == "topcu0") s.Topcu(0, "Deneme");
