@@ -152,16 +152,16 @@ public static class Olaylar
     /// </summary>
     public static void Hediye(string kimlik, string ad, string hediye, int adet, int jeton, long hediyeId = 0, string resim = null)
     {
-        Etki etki; int elemit = 0; Satir s = null; string hs = Sade(hediye);
+        Etki etki; int ek = 0; Satir s = null; string hs = Sade(hediye);
         bool bilinmeyenHediye = false, bulundu = false;
         // Önce sunucu eşlemesindeki kimliğe bak — isim eşleşmezse bile doğru çalışsın
         if (sunucuEsleme != null)
         {
-            string key = null;
-            if ((hediyeId != 0 && sunucuKimlik.TryGetValue(hediyeId, out key)) || sunucuEsleme.TryGetValue(hs, out key)
-                || (bilinmeyen != null && (key = bilinmeyen) != null))
+            string aksiyon;
+            if ((hediyeId != 0 && sunucuKimlik.TryGetValue(hediyeId, out aksiyon)) || sunucuEsleme.TryGetValue(hs, out aksiyon)
+                || (bilinmeyen != null && (aksiyon = bilinmeyen) != null))
             {
-                if (Enum.TryParse(key, out etki))
+                if (Enum.TryParse(aksiyon, out etki))
                 {
                     foreach (var x in TABLO) if (x.e == etki) s = x;
                     bulundu = true;
@@ -178,7 +178,7 @@ public static class Olaylar
                 // Unknown expensive gift: air strike plus one extra infantry per 25 coins over
                 // 150, capped at 30. For example, 400 coins gives 10. Otherwise the priciest row
                 // not above the coin value is used, and zero or negative coins mean Piyade.
-                if (jeton > 150) { s = TABLO[9]; elemit = Mathf.Min(30, (jeton - 150) / 25); }
+                if (jeton > 150) { s = TABLO[9]; ek = Mathf.Min(30, (jeton - 150) / 25); }
                 else if (jeton > 0) foreach (var x in TABLO) if (x.jeton <= jeton && x.jeton >= s.jeton) s = x;
             }
         }
@@ -206,8 +206,8 @@ public static class Olaylar
             oneCikan[t][kisa] = m + Math.Max(1, jeton > 0 ? jeton : s.jeton) * adet;
         }
         // With eylemAcik off, the gift still sets the team and score but spawns nothing.
-        if (Sehir.I) { if (eylemAcik) Sehir.I.Hediye(t, s, adet, kisa, elemit, resim); return; }
-        if (eylemAcik) Uygula(t, s, adet, kisa, elemit, resim);
+        if (Sehir.I) { if (eylemAcik) Sehir.I.Hediye(t, s, adet, kisa, ek, resim); return; }
+        if (eylemAcik) Uygula(t, s, adet, kisa, ek, resim);
         Arayuz.I.Destek(t, kisa, s, adet, resim);
     }
 
