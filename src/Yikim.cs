@@ -122,7 +122,7 @@ public class Yikim : MonoBehaviour
         // Round-robin: once the pool wraps, a still-live fragment is taken over.
         var q = parcalar[parcaI = (parcaI + 1) % parcalar.Count];
         q.g.SetActive(true); q.t = 0f;
-        q.mf.sharedMesh = tas ? tasM[UnityEngine.Random.Range(0, 4)] : kupM;
+        q.mf.sharedMesh = tas ? tasM[Random.Range(0, 4)] : kupM;
         q.mr.sharedMaterial = m;
         var lb = q.mf.sharedMesh.bounds.size; float bt = Mathf.Max(lb.x, Mathf.Max(lb.y, lb.z));
         q.g.transform.position = p; q.g.transform.rotation = Random.rotation;
@@ -173,12 +173,12 @@ public class Yikim : MonoBehaviour
     {
         // Marked broken first so repeated hits and chained blasts break it only once.
         if (q.kirik) return; q.kirik = true;
-        var Sd = Dunya.I; var en = q.ilkE; Vector3 merkez = Dunya.Yere(en.m.x, en.m.y, 0f);
+        var S = Dunya.I; var en = q.ilkE; Vector3 merkez = Dunya.Yere(en.m.x, en.m.y, 0f);
         Vector3 acri = new Vector3(en.u.x, 0f, en.u.y);
-        Sd.EngelKapat(q.engel, true);
+        S.EngelKapat(q.engel, true);
         Harita.Kirli();
         // Every living Asker on both sides is told the cover is gone.
-        foreach (int s2 in q.siper) { var sp = Sd.siperler[s2]; sp.yok = true; Sd.siperler[s2] = sp;
+        foreach (int s2 in q.siper) { var sp = S.siperler[s2]; sp.yok = true; S.siperler[s2] = sp;
                                        for (int taraf = 0; taraf < 2; taraf++)
                                            for (int j = Savas.I.canli[taraf].Count - 1; j >= 0; j--)
                                            { var asker = Savas.I.canli[taraf][j] as Asker;
