@@ -18,7 +18,7 @@ public static class MiniJson
         if (d == null || !d.TryGetValue(k, out object v) || v == null) return "";
         if (v is string t) return t;
         // Numbers are written in invariant culture, so the decimal mark is always a dot.
-        if (v is double v2) return v2.ToString(CultureInfo.InvariantCulture);
+        if (v is double sayi) return sayi.ToString(CultureInfo.InvariantCulture);
         return v.ToString();
     }
     /// <summary>
