@@ -159,11 +159,11 @@ public class Baglanti : MonoBehaviour
     /// <summary>Yeni sürüm var mı? Yalnız yönlendirme önerisi, zorla indirme değil.</summary>
     IEnumerator SurumSor()
     {
-        using (var r = UnityEngine.Networking.UnityWebRequest.Get(Sunucu + "/indir/cephe/surum.json"))
+        using (var r = UnityWebRequest.Get(Sunucu + "/indir/cephe/surum.json"))
         {
             r.timeout = 10;
             yield return r.SendWebRequest();
-            if (r.result != UnityEngine.Networking.UnityWebRequest.Result.Success) yield break;
+            if (r.result != UnityWebRequest.Result.Success) yield break;
             var c = MiniJson.Nesne(r.downloadHandler.text);
             if (c == null || !MiniJson.Bool(c, "ok")) yield break;
             string s = MiniJson.Metin(c, "surum");
