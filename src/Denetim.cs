@@ -10,7 +10,7 @@ using UnityEngine;
 public class Denetim : MonoBehaviour
 {
     readonly Dictionary<Asker, K> k = new Dictionary<Asker, K>();
-    readonly Dictionary<string, int> not_ = new Dictionary<string, int>();
+    readonly Dictionary<string, int> notlar = new Dictionary<string, int>();
     static readonly int[] DURAN = { Animator.StringToHash("dur"), Animator.StringToHash("comel"),
         Animator.StringToHash("comelyuk"), Animator.StringToHash("siper"), Animator.StringToHash("yat"),
         Animator.StringToHash("sarjor"), Animator.StringToHash("sarjordur"), Animator.StringToHash("roket") };
@@ -31,8 +31,8 @@ public class Denetim : MonoBehaviour
 
     void Not(string s)
     {
-        not_.TryGetValue(s, out int n);
-        not_[s] = n + 1;
+        notlar.TryGetValue(s, out int n);
+        notlar[s] = n + 1;
     }
 
     void LateUpdate()
@@ -106,7 +106,7 @@ public class Denetim : MonoBehaviour
     {
         // Max(1, top) avoids dividing by zero before any samples exist.
         string Y(float i) { return (i / Mathf.Max(1f, top) * 100f).ToString("0.00"); }
-        var liste = new List<KeyValuePair<string, int>>(not_);
+        var liste = new List<KeyValuePair<string, int>>(notlar);
         // Notes are sorted by count, highest first, so the top eight are listed.
         liste.Sort((a, b) => b.Value.CompareTo(a.Value));
         string dokum = "";
