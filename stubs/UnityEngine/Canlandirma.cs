@@ -1,5 +1,4 @@
 // Stand-in of the Unity engine (rendering): the Animator, which keeps its states, parameters and layer weights without animating anything, written from what the game's scripts call.
-using System;
 using System.Collections.Generic;
 using System.Text;
 
