@@ -235,8 +235,7 @@ namespace UnityEngine
         {
             kat = Math.Max(1, kat);
             var t = new Texture2D(Screen.width * kat, Screen.height * kat, TextureFormat.RGBA32, false);
-            var s = new Color32(0, 0, 0, 255);
-            Array.Fill(t.px, s);
+            Array.Fill(t.px, new Color32(0, 0, 0, 255));
             return t;
         }
         public static void CaptureScreenshotIntoRenderTexture(RenderTexture t) { }
