@@ -283,7 +283,7 @@ public class SesTest
             var b = File.ReadAllBytes(yol);
             var w = Wav(b);
             Assert.Equal((1, 2, 48000, 16), (w.bicim, w.kanal, w.hiz, w.bit));
-            Assert.Equal((48000 * 2 * 2, 4), (BitConverter.ToInt32(b, 28), (int)BitConverter.ToInt16(b, 32)));
+            Assert.Equal((48000 * 2 * 2, 4), (BitConverter.ToInt32(b, 28), BitConverter.ToInt16(b, 32)));
             int n = (30 * 800 + 2) * 2 * 2;
             Assert.Equal((n, 36 + n, 44 + n), (w.veri, BitConverter.ToInt32(b, 4), b.Length));
             var son = Enumerable.Range(0, 4).Select(i => BitConverter.ToInt16(b, b.Length - 8 + i * 2)).ToArray();
