@@ -46,13 +46,13 @@ public class KoyTest
         var sahne = string.Join(", ", Regex.Matches(log, "^sahne: (.*)$", RegexOptions.Multiline).Select(m => m.Groups[1].Value));
         void Ekranda(string desen) => Assert.Matches(new Regex("^ekran: " + desen + "$", RegexOptions.Multiline), log);
 
-        // 1. World: every model placed, a full scene; the night theme shows the barrel fires and the illumination flares.
+        // World: every model placed, a full scene; the night theme shows the barrel fires and the illumination flares.
         Assert.DoesNotContain("model yok", log);
         Assert.True(int.Parse(Regex.Match(log, @"BELLEK .* nesne (\d+)").Groups[1].Value) > 3000);
         Assert.Contains("ph_fici x6", sahne);
         Assert.Contains("aydinlatma", sahne);
 
-        // 2. Battle: both sides on the field (at most 42 each, the rest waiting), kills on both sides, the front moved.
+        // Battle: both sides on the field (at most 42 each, the rest waiting), kills on both sides, the front moved.
         var asker = Cift(olcum, "asker");
         Assert.InRange(asker.a, 1, 42); Assert.InRange(asker.b, 1, 42);
         Assert.True(Cift(olcum, "yedek").a > 0);
@@ -61,7 +61,7 @@ public class KoyTest
         Assert.NotEqual(0f, Sayi(olcum, "F"));
         Assert.Matches(@"asker0 x\d+.*asker1 x\d+", sahne);
 
-        // 3. Gifts: the big announcements, and the units they sent.
+        // Gifts: the big announcements, and the units they sent.
         Ekranda("@Kaan"); Ekranda("5×  TANK");
         Ekranda("@Lale"); Ekranda("HAVA SALDIRISI");
         foreach (var b in new[] { "Tank", "Helikopter", "Jet" }) Assert.Matches(@"(^|, )" + b + @"( x\d+)?(,|$)", sahne);
@@ -69,7 +69,7 @@ public class KoyTest
         Assert.Contains("parca x", sahne);
         Assert.Contains("moloz_b", sahne);
 
-        // 8. HUD: scores, field and reserve counts, round banner and theme, name labels, the table, feed and kill lines.
+        // HUD: scores, field and reserve counts, round banner and theme, name labels, the table, feed and kill lines.
         Ekranda("0"); Ekranda(@"42   \+\d+ yedek");
         Ekranda(@"1\. TUR"); Ekranda("ÖĞLE");
         Ekranda("Ali");
@@ -78,7 +78,7 @@ public class KoyTest
         Ekranda(@"(Mavi|Kırmızı) .+ vuruldu");
         Ekranda(@"@\S+    .*(vurdu|durdurdu)");
 
-        // 9. Camera: short shots took part of the time from the wide shot.
+        // Camera: short shots took part of the time from the wide shot.
         Assert.InRange(Sayi(olcum, "ana kamera %"), 1, 99);
     }
 
