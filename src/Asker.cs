@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public class Asker:Birim{
-  public struct Durum_{public float hiz,oran,fark,bel;public bool kos,yerinde,ates,icinde;public int durum;public Vector3 yer;}
+  public struct Durum{public float hiz,oran,fark,bel;public bool kos,yerinde,ates,icinde;public int durum;public Vector3 yer;}
   /// <summary>
   /// One pool per team, indexed by takim (0 or 1).
   /// </summary>

@@ -1032,7 +1032,7 @@ public class Dunya : MonoBehaviour
                 // The gap at z = 6 matches the one left in the house rows.
                 if (Mathf.Abs(z - 6) < 3.2f) continue;
                 var x = CepheX(z, i) - i * c;
-                if (Cakis2(x, z)) continue;
+                if (AlcakCakis(x, z)) continue;
                 // %3 eksik plaka
                 if (r(0, 1) < 0.03f) continue;
                 // Slab tops sit 13 cm above the ground at the slab's start, ±8 mm.
@@ -1076,7 +1076,7 @@ public class Dunya : MonoBehaviour
         go.AddComponent<MeshRenderer>().sharedMaterial = Malz("kaldirim");
     }
 
-    bool Cakis2(float x, float z)
+    bool AlcakCakis(float x, float z)
     {
         foreach (var e in engeller)
         {
@@ -1246,7 +1246,7 @@ public class Dunya : MonoBehaviour
     }
 
     readonly Dictionary<GameObject, Pose> ilkYerler = new();
-    public System.Nullable<Pose> IlkYer(GameObject g)
+    public Pose? IlkYer(GameObject g)
     { return ilkYerler.TryGetValue(g, out var p) ? p : null; }
 
     public Material MalzAl(string ad) => Malz(ad);

@@ -231,7 +231,7 @@ public static class Harita
 				damga[k] = damgaNo; kapali[k] = false; g[k] = ng; ata[k] = c;
 				// The 1.02 weight overestimates slightly, trading the shortest path for fewer
 				// expansions.
-				Koy(k, ng + h * 0f + Tahmin(k, end) * 1.02f);
+				Koy(k, ng + Tahmin(k, end) * 1.02f);
 			}
 		}
 		ham.Clear();

@@ -48,7 +48,7 @@ public class Savas : MonoBehaviour
     readonly Dictionary<int, List<Birim>> izgara = new();
     readonly Stack<List<Birim>> bosListe = new(); // kova yeniden kullanımı
     readonly List<Vurus> vurus = new();
-    readonly List<Gulle_> gulleler = new();
+    readonly List<Atilan> gulleler = new();
     static readonly int[] ESIK = { 5, 10, 25, 50, 100, 200 };
 
     public struct Istek
@@ -56,14 +56,14 @@ public class Savas : MonoBehaviour
         public Tur tur; public string isim; public string resim; public bool goster;
     }
     struct Vurus { public float t, h; public Birim b, k; public Vector3 n, p; }
-    class Gulle_
+    class Atilan
     {
         public Vector3 p, v;
         public Birim kim, hedef;
         public string sahip;
         public Transform tr;
         public Vector3 hd;         // iniş noktası
-        public float guc, r, yer, iz;
+        public float guc, r, takim, iz;
         public int tip; // 0 roket, 1 top, 2 bomba, 3 topçu isabeti (gökten iniş)
         public float t;
     }
@@ -635,7 +635,7 @@ public class Savas : MonoBehaviour
         Ses.Cal("roket", n, 0.9f, Random.Range(0.95f, 1.1f), 4);
         // Rockets leave at 34 m/s and accelerate toward 62 m/s at 40 m/s². Spread is tighter on
         // vehicles (0.9 m) than on infantry (1.6 m).
-        gulleler.Add(new Gulle_ { p = n, v = (h - n).normalized * 34f, kim = kim, guc = 11 * guc, r = 3.6f, tip = 0, hedef = hedef, hd = h });
+        gulleler.Add(new Atilan { p = n, v = (h - n).normalized * 34f, kim = kim, guc = 11 * guc, r = 3.6f, tip = 0, hedef = hedef, hd = h });
     }
 
     public void Gulle(Birim kim, Vector3 n, Birim hedef)
@@ -643,7 +643,7 @@ public class Savas : MonoBehaviour
         if (hedef == null) return;
         Vector3 h = hedef.Govde + Random.insideUnitSphere * 1.3f;
         if (!hedef.Arac) h.y = Dunya.H(h.x, h.z) + 0.3f; // piyadede top yere iner
-        gulleler.Add(new Gulle_ { p = n, v = (h - n).normalized * 150f, kim = kim, guc = 13, r = 4.6f, tip = 1, hedef = hedef, hd = h });
+        gulleler.Add(new Atilan { p = n, v = (h - n).normalized * 150f, kim = kim, guc = 13, r = 4.6f, tip = 1, hedef = hedef, hd = h });
     }
 
     public void Bomba(Birim kim, Vector3 n, Vector3 hd)
@@ -656,16 +656,16 @@ public class Savas : MonoBehaviour
         Vector3 v = off / x + Vector3.up * 4.9f * x; // parabol
         // The fuse is x + 0.25 s, so a bomb that lands early rests on the ground until it goes
         // off.
-        gulleler.Add(new Gulle_ { p = n, v = v, kim = kim, guc = 4.5f, r = 3.6f, tip = 2, t = x + 0.25f, hd = hd });
+        gulleler.Add(new Atilan { p = n, v = v, kim = kim, guc = 4.5f, r = 3.6f, tip = 2, t = x + 0.25f, hd = hd });
     }
 
     /// <summary>Gökten inen isabet: gecikmeden sonra hd noktasına düşer.</summary>
     public void Dusen(int takim, Vector3 hd, float gecikme, float guc, float r, string sahip = null)
     {
-        gulleler.Add(new Gulle_
+        gulleler.Add(new Atilan
         {
             sahip = sahip, p = hd + new Vector3(Random.Range(-8f, 8f), 70f, 0f), v = Vector3.zero,
-            tip = 3, t = gecikme, guc = guc, r = r, hd = hd, yer = takim
+            tip = 3, t = gecikme, guc = guc, r = r, hd = hd, takim = takim
         });
     }
 
@@ -779,7 +779,7 @@ public class Savas : MonoBehaviour
             Yikim.I.Patla(nokta, blast);
             Ses.Cal("patlama", nokta, 0.55f + blast * 0.2f, Random.Range(0.9f, 1.12f) / (0.8f + blast * 0.18f), 5);
             Kamera.I.Sars(nokta, blast * 0.38f);
-            int takim = g.tip == 3 ? (int)g.yer : g.kim.takim;
+            int takim = g.tip == 3 ? (int)g.takim : g.kim.takim;
             AlanHasar(takim, g.p, g.r, g.guc, g.kim, g.sahip);
         }
     }

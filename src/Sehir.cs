@@ -915,7 +915,7 @@ public class Sehir : MonoBehaviour
         yield return null;
     }
 
-    private static IEnumerator Kare_(string yol)
+    private static IEnumerator KareAl(string yol)
     {
         // The screenshot is written at the end of the frame. The two yields let the capture finish
         // before the caller moves on.
@@ -989,7 +989,7 @@ public class Sehir : MonoBehaviour
                 kare.Add(Time.unscaledDeltaTime * 1000f);
                 if (i < x.sn.Length && Time.time - bas >= x.sn[i])
                 {
-                    yield return Kare_(Path.Combine(cik, "d_" + x.ad.Replace(" ", "") + "_" + i + ".png"));
+                    yield return KareAl(Path.Combine(cik, "d_" + x.ad.Replace(" ", "") + "_" + i + ".png"));
                     i++;
                 }
             }
@@ -1033,9 +1033,9 @@ public class Sehir : MonoBehaviour
         Ekle(0, Tur.Makineli, 70, "", "", 0);
         System.Text.StringBuilder rp = new System.Text.StringBuilder();
         yield return new WaitForSeconds(4f);
-        yield return Kare_(Path.Combine(cik, "t0_basla.png"));
+        yield return KareAl(Path.Combine(cik, "t0_basla.png"));
         yield return new WaitForSeconds(26f);
-        yield return Kare_(Path.Combine(cik, "t1_cubuk.png"));
+        yield return KareAl(Path.Combine(cik, "t1_cubuk.png"));
         rp.Append(" | 30sn mavi %" + (Oran(0) * 100f).ToString("0", C));
         while (kazanan < 0 && T() < 200f) yield return null;
         float zt = T();
@@ -1043,13 +1043,13 @@ public class Sehir : MonoBehaviour
         if (kazanan >= 0)
         {
             yield return new WaitForSeconds(2.5f);
-            yield return Kare_(Path.Combine(cik, "t2_zafer.png"));
+            yield return KareAl(Path.Combine(cik, "t2_zafer.png"));
             while (tur < 2 && T() < zt + 15f) yield return null;
             yield return new WaitForSeconds(1.5f);
-            yield return Kare_(Path.Combine(cik, "t3_yenitur.png"));
+            yield return KareAl(Path.Combine(cik, "t3_yenitur.png"));
             rp.Append(" | tur " + tur + " asker " + Sayi(0) + "/" + Sayi(1) + " sira " + siraSay[0] + "/" + siraSay[1] + " mavi %" + (Oran(0) * 100f).ToString("0", C));
             yield return new WaitForSeconds(15f);
-            yield return Kare_(Path.Combine(cik, "t4_tur2.png"));
+            yield return KareAl(Path.Combine(cik, "t4_tur2.png"));
             rp.Append(" | 15sn sonra asker " + Sayi(0) + "/" + Sayi(1) + " oyuncu " + (o.canli ? "canli" : "olu"));
         }
         string a = "TUR hata " + hata + ilkHata + rp + " | sure " + T().ToString("0", C);
@@ -1199,7 +1199,7 @@ public class Sehir : MonoBehaviour
         yield return null;
         yield return null;
         yield return new WaitForSecondsRealtime(1.5f);
-        yield return Kare_(Path.Combine(cik, "menu.png"));
+        yield return KareAl(Path.Combine(cik, "menu.png"));
         yield return new WaitForSecondsRealtime(0.4f);
         SArayuz.I.Basla();
         SOyuncu o = oyuncu;
@@ -1269,7 +1269,7 @@ public class Sehir : MonoBehaviour
                     Vector3 v = p + Vector3.up * 0.35f - r;
                     o.TestSerbest(r, -Mathf.Atan2(v.y, new Vector2(v.x, v.z).magnitude) * Mathf.Rad2Deg, Mathf.Atan2(v.x, v.z) * Mathf.Rad2Deg);
                     yield return new WaitForSeconds(0.4f);
-                    yield return Kare_(Path.Combine(cik, "y_" + on + "_" + n + ".png"));
+                    yield return KareAl(Path.Combine(cik, "y_" + on + "_" + n + ".png"));
                     // The counter runs across all prefixes; the loop for a prefix stops each time
                     // the running total becomes even.
                     if (++say % 2 == 0)
@@ -1306,7 +1306,7 @@ public class Sehir : MonoBehaviour
             {
                 adim++;
                 rp.Append("kip0 " + o.kip);
-                yield return Kare_(Path.Combine(cik, "a_tps.png"));
+                yield return KareAl(Path.Combine(cik, "a_tps.png"));
                 Vector2[] yy = { new Vector2(0f, 1f), new Vector2(1f, 0f), new Vector2(0f, -1f), new Vector2(-1f, 1f), new Vector2(0f, 1f) };
                 string[] ac = { "y1_ileri", "y2_sag", "y3_geri", "y4_capraz", "y5_depar" };
                 rp.Append(" | yuru");
@@ -1328,7 +1328,7 @@ public class Sehir : MonoBehaviour
                 yield return Tus(Key.E);
                 yield return new WaitForSeconds(0.3f);
                 rp.Append(" | E " + (o.transform.position - p0).magnitude.ToString("0.0", C) + " m");
-                yield return Kare_(Path.Combine(cik, "b_isin.png"));
+                yield return KareAl(Path.Combine(cik, "b_isin.png"));
             }
             else if (adim == 2 && an > 7f)
             {
@@ -1337,7 +1337,7 @@ public class Sehir : MonoBehaviour
                 rp.Append(" | V->" + o.kip);
                 o.TestSerbest(new Vector3(0f, 34f, -150f), 28f, 0f);
                 yield return new WaitForSeconds(0.5f);
-                yield return Kare_(Path.Combine(cik, "c_serbest.png"));
+                yield return KareAl(Path.Combine(cik, "c_serbest.png"));
             }
             else if (adim == 3 && an > 10f)
             {
@@ -1345,7 +1345,7 @@ public class Sehir : MonoBehaviour
                 yield return Tus(Key.V);
                 rp.Append(" V->" + o.kip);
                 yield return new WaitForSeconds(0.5f);
-                yield return Kare_(Path.Combine(cik, "d_fps.png"));
+                yield return KareAl(Path.Combine(cik, "d_fps.png"));
             }
             else if (adim == 4 && an > Mathf.Min(26f, sure * 0.45f))
             {
@@ -1367,10 +1367,10 @@ public class Sehir : MonoBehaviour
                     yield return Tus(Key.Q);
                     yield return new WaitForSeconds(0.4f);
                     rp.Append(" | Q " + (o.transform.position - p0).magnitude.ToString("0", C) + " m, catismaya " + (o.transform.position - c.p).magnitude.ToString("0", C) + " m");
-                    yield return Kare_(Path.Combine(cik, "e_q_fps.png"));
+                    yield return KareAl(Path.Combine(cik, "e_q_fps.png"));
                     yield return Tus(Key.V);
                     yield return new WaitForSeconds(0.4f);
-                    yield return Kare_(Path.Combine(cik, "f_q_tps.png"));
+                    yield return KareAl(Path.Combine(cik, "f_q_tps.png"));
                     atesT = T() + 0.2f;
                     oncekiDusen = dusen[1 - o.takim];
                 }
@@ -1437,7 +1437,7 @@ public class Sehir : MonoBehaviour
                     o.TestSerbest(c.p + new Vector3(-16f, 26f, -22f), 46f, 36f);
                 }
                 yield return new WaitForSeconds(0.6f);
-                yield return Kare_(Path.Combine(cik, "h_ust.png"));
+                yield return KareAl(Path.Combine(cik, "h_ust.png"));
                 yield return Tus(Key.V);
                 yield return Tus(Key.V);
                 rp.Append(" V V->" + o.kip);
@@ -1457,7 +1457,7 @@ public class Sehir : MonoBehaviour
                 {
                     olduGordu = true;
                     rp.Append(" | olum " + (o.olu ? "ok" : "YOK"));
-                    yield return Kare_(Path.Combine(cik, "i_olum.png"));
+                    yield return KareAl(Path.Combine(cik, "i_olum.png"));
                 }
                 if (!dogduGordu && T() - olumT > 6f)
                 {
@@ -1467,7 +1467,7 @@ public class Sehir : MonoBehaviour
             }
             if (T() > sk)
             {
-                yield return Kare_(Path.Combine(cik, "k" + (n0++).ToString("00") + ".png"));
+                yield return KareAl(Path.Combine(cik, "k" + (n0++).ToString("00") + ".png"));
                 sk += ara;
             }
         }

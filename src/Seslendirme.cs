@@ -88,7 +88,7 @@ public class Seslendirme : MonoBehaviour
             sira.Add(new Is { g = g, o = o, bitis = Time.time + (o >= 2 ? 10 : 8) });
         }
     }
-    public void Spiker2(string sehir, string ortak, int o) => Spiker(grup.ContainsKey(sehir) ? sehir : ortak, o);
+    public void SpikerSehir(string sehir, string ortak, int o) => Spiker(grup.ContainsKey(sehir) ? sehir : ortak, o);
 
     void Cal(string g)
     {
@@ -177,7 +177,7 @@ public class Seslendirme : MonoBehaviour
         "sp_zafer_mavi_1", "sp_zafer_kirmizi_1",
         "sp_genel_4",
     };
-    public void Zafer(int takim) => Spiker2("sp_sehir_zafer_" + T(takim), "sp_zafer_" + T(takim), 3);
+    public void Zafer(int takim) => SpikerSehir("sp_sehir_zafer_" + T(takim), "sp_zafer_" + T(takim), 3);
     public void Heli(int takim) { Spiker("sp_heli_" + T(takim), 2); Telsiz(1 - takim, 12); }
     public void Roket(int takim) { if (grup.ContainsKey("sp_sehir_roket_" + T(takim))) Spiker("sp_sehir_roket_" + T(takim), 1); Telsiz(1 - takim, 2); }
     public void Yayinci(string e) => Spiker(e == "1" ? "sp_hosgeldin" : e == "2" ? "sp_tesekkur" : "sp_nasil", 3);
@@ -200,7 +200,7 @@ public class Seslendirme : MonoBehaviour
             {
                 if (seh)
                 {
-                    Spiker2("sp_sehir_tur_bas", "sp_tur_bas", 2);
+                    SpikerSehir("sp_sehir_tur_bas", "sp_tur_bas", 2);
                 }
                 else
                 {
@@ -226,7 +226,7 @@ public class Seslendirme : MonoBehaviour
                 if (seh.Oran(i) >= seh.Esik - 0.1f && yakinDedi != i)
                 {
                     yakinDedi = i;
-                    Spiker2("sp_sehir_yakin_" + T(i), "sp_" + T(i) + "_yakin", 1);
+                    SpikerSehir("sp_sehir_yakin_" + T(i), "sp_" + T(i) + "_yakin", 1);
                 }
                 else if (f >= 0.15f)
                 {
