@@ -15,16 +15,16 @@ public static class Demo
     {
         t -= dt * hizli;
         if (t > 0) return;
-        t = UnityEngine.Random.Range(3.2f, 6.5f);
-        string ad = AD[UnityEngine.Random.Range(0, AD.Length)];
+        t = Random.Range(3.2f, 6.5f);
+        string ad = AD[Random.Range(0, AD.Length)];
 
         // 18% of ticks are a team pick. The "d" prefix keeps fake ids apart.
-        if (UnityEngine.Random.value < 0.18f) { Olaylar.Yorum("d" + ad, ad, UnityEngine.Random.value < 0.5f ? "mavi" : "kırmızı"); return; }
+        if (Random.value < 0.18f) { Olaylar.Yorum("d" + ad, ad, Random.value < 0.5f ? "mavi" : "kırmızı"); return; }
         // Ucuz hediyeler daha sık gelir
-        int idx = Mathf.Min(9, (int)(Mathf.Pow(UnityEngine.Random.value, 1.55f) * 10f));
+        int idx = Mathf.Min(9, (int)(Mathf.Pow(Random.value, 1.55f) * 10f));
         var s = Olaylar.TABLO[idx];
         // One-coin gifts arrive in batches of 3 to 15.
-        int adet = s.jeton <= 1 ? UnityEngine.Random.Range(3, 16) : 1;
+        int adet = s.jeton <= 1 ? Random.Range(3, 16) : 1;
         Olaylar.Hediye("d" + ad, ad, s.hediye, adet, s.jeton);
     }
 }

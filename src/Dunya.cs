@@ -193,8 +193,8 @@ public class Dunya : MonoBehaviour
         RenderSettings.skybox = gok;
 
         // Ambient probe'dan gelsin
-        RenderSettings.ambientMode = UnityEngine.Rendering.AmbientMode.Custom;
-        RenderSettings.defaultReflectionMode = UnityEngine.Rendering.DefaultReflectionMode.Skybox;
+        RenderSettings.ambientMode = AmbientMode.Custom;
+        RenderSettings.defaultReflectionMode = DefaultReflectionMode.Skybox;
         RenderSettings.reflectionIntensity = 0.8f;
         RenderSettings.fog = true;
         RenderSettings.fogMode = FogMode.Exponential;
@@ -228,9 +228,9 @@ public class Dunya : MonoBehaviour
         var yGo = new GameObject("Yansima");
         yGo.transform.position = new Vector3(0, 6, 0);
         yansima = yGo.AddComponent<ReflectionProbe>();
-        yansima.mode = UnityEngine.Rendering.ReflectionProbeMode.Realtime;
-        yansima.refreshMode = UnityEngine.Rendering.ReflectionProbeRefreshMode.ViaScripting;
-        yansima.timeSlicingMode = UnityEngine.Rendering.ReflectionProbeTimeSlicingMode.AllFacesAtOnce;
+        yansima.mode = ReflectionProbeMode.Realtime;
+        yansima.refreshMode = ReflectionProbeRefreshMode.ViaScripting;
+        yansima.timeSlicingMode = ReflectionProbeTimeSlicingMode.AllFacesAtOnce;
         yansima.size = new Vector3(400, 120, 400);
         yansima.resolution = 256;
         yansima.hdr = true;
@@ -256,7 +256,7 @@ public class Dunya : MonoBehaviour
         gok.SetFloat("_Exposure", s.gokGuc);
         gok.SetFloat("_Rotation", s.rot);
         gok.SetColor("_Tint", new Color(.5f, .5f, .5f));
-        var sh = new UnityEngine.Rendering.SphericalHarmonicsL2();
+        var sh = new SphericalHarmonicsL2();
         for (int c = 0; c < 3; c++)
             for (int l = 0; l < 9; l++)
                 sh[c, l] = s.sh[l * 3 + c] * s.shK;
@@ -409,7 +409,7 @@ public class Dunya : MonoBehaviour
         }
         // The terrain grid is about 245 × 435 ≈ 106,000 vertices, past the 65,535 reach of 16-bit
         // indices.
-        var m = new Mesh { name = ad, indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };
+        var m = new Mesh { name = ad, indexFormat = IndexFormat.UInt32 };
         m.vertices = v; m.normals = n; m.triangles = tri;
         m.RecalculateBounds();
         return m;
@@ -519,7 +519,7 @@ public class Dunya : MonoBehaviour
             tri.Add(a); tri.Add(b); tri.Add(a + 1);
             tri.Add(a + 1); tri.Add(b); tri.Add(b + 1);
         }
-        var m = new Mesh { indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };
+        var m = new Mesh { indexFormat = IndexFormat.UInt32 };
         m.SetVertices(v); m.SetNormals(n); m.SetUVs(0, uv); m.SetColors(col); m.SetTriangles(tri, 0);
         m.RecalculateBounds();
 
@@ -533,7 +533,7 @@ public class Dunya : MonoBehaviour
         go.AddComponent<MeshFilter>().sharedMesh = m;
         var r = go.AddComponent<MeshRenderer>();
         r.sharedMaterial = yolM;
-        r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off; // zemin zaten alıyor
+        r.shadowCastingMode = ShadowCastingMode.Off; // zemin zaten alıyor
     }
 
     //
@@ -641,7 +641,7 @@ public class Dunya : MonoBehaviour
             for (int i = 0; i < mats.Length; i++)
                 mats[i] = Malz(mats[i] ? mats[i].name : "genel");
             mr.sharedMaterials = mats;
-            if (!golge) mr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+            if (!golge) mr.shadowCastingMode = ShadowCastingMode.Off;
         }
         return go;
     }
@@ -996,7 +996,7 @@ public class Dunya : MonoBehaviour
         var go = new GameObject("tel"); go.transform.SetParent(transform);
         go.AddComponent<MeshFilter>().sharedMesh = m;
         var r = go.AddComponent<MeshRenderer>(); r.sharedMaterial = telM;
-        r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+        r.shadowCastingMode = ShadowCastingMode.Off;
     }
 
     //
@@ -1067,7 +1067,7 @@ public class Dunya : MonoBehaviour
             }
         }
 
-        var m = new Mesh { indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };
+        var m = new Mesh { indexFormat = IndexFormat.UInt32 };
         m.SetVertices(vs); m.SetNormals(ns); m.SetUVs(0, us); m.SetColors(cs); m.SetTriangles(tri, 0);
         m.RecalculateTangents(); m.RecalculateBounds();
         var go = new GameObject("Kaldirim");
